@@ -13,6 +13,7 @@ using Autodesk.Revit.DB.Events;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Diagnostics;
+using InterOpVALMEVIO.Dlg;
 
 namespace InterOpVALMEVIO
 {

@@ -59,7 +59,7 @@ namespace InterOpVALMEVIO
             if (m_sSet == null)
             {
                 m_sSet = new SortedSet<string>();
-                string sfile = ConvertConfig.GetConfigFile();
+                XmlReader sfile = ConvertConfig.GetConfigFile();
                 XmlDocument doc = new XmlDocument();
                 doc.Load(sfile);
                 // If the WhiteListItems node is missing, node is null and the loop throws; every

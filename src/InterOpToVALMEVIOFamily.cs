@@ -16,6 +16,7 @@ using InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter;
 using System.Runtime.InteropServices;
 using System.IO;
 using InterOpVALMEVIO.CreateProject;
+using InterOpVALMEVIO.Dlg;
 
 
 namespace InterOpVALMEVIO

@@ -147,7 +147,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertLevel()
         {
-            ParseLevel parseLevel = new ParseLevel(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseLevel parseLevel = new ParseProject.ParseLevel(m_rvtDoc, m_xmlDoc);
             parseLevel.Parse();
         }
 
@@ -192,7 +192,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertFamilyInstances(IList<Element> listFamilyInstance)
         {
-            ParseInstance parseInstance = new ParseInstance(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseInstance parseInstance = new ParseProject.ParseInstance(m_rvtDoc, m_xmlDoc);
             parseInstance.Parse(listFamilyInstance);
         }
         /// <summary>
@@ -200,7 +200,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertFloor()
         {
-            ParseFloor parseFloor = new ParseFloor(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseFloor parseFloor = new ParseProject.ParseFloor(m_rvtDoc, m_xmlDoc);
             parseFloor.Parse();
         }
 
@@ -209,7 +209,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertRoof()
         {
-            ParseRoof parseRoof = new ParseRoof(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseRoof parseRoof = new ParseProject.ParseRoof(m_rvtDoc, m_xmlDoc);
             parseRoof.Parse();
         }
 
@@ -219,7 +219,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertStairs()
         {
-            ParseStairs parseStairs = new ParseStairs(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseStairs parseStairs = new ParseProject.ParseStairs(m_rvtDoc, m_xmlDoc);
             parseStairs.Parse();
         }
 
@@ -228,7 +228,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertRailings()
         {
-            ParseRailings parseRailings = new ParseRailings(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseRailings parseRailings = new ParseProject.ParseRailings(m_rvtDoc, m_xmlDoc);
             parseRailings.Parse();
         }
 
@@ -237,7 +237,7 @@ namespace InterOpVALMEVIO
         /// </summary>
         private void ConvertOpening()
         {
-            ParseOpening parseOpening = new ParseOpening(m_rvtDoc, m_xmlDoc);
+            ParseProject.ParseOpening parseOpening = new ParseProject.ParseOpening(m_rvtDoc, m_xmlDoc);
             parseOpening.Parse();
         }
 

@@ -220,7 +220,7 @@ namespace InterOpVALMEVIO
             }
             catch (System.Exception e)
             {
-                Utility.ShowErr(e);
+                Utility.ShowError(e);
                 return false;
             }
             return bOk;

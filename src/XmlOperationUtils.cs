@@ -33,7 +33,7 @@ namespace InterOpVALMEVIO
             }
             catch (Exception ex)
             {
-                Utility.ShowErr(ex);
+                Utility.ShowError(ex);
                 return false;
             }
 
@@ -63,7 +63,7 @@ namespace InterOpVALMEVIO
             }
             catch (Exception ex)
             {
-                Utility.ShowErr(ex);
+                Utility.ShowError(ex);
                 return false;
             }
 
@@ -91,7 +91,7 @@ namespace InterOpVALMEVIO
             }
             catch (Exception ex)
             {
-                Utility.ShowErr(ex);
+                Utility.ShowError(ex);
                 return false;
             }
 
@@ -142,7 +142,7 @@ namespace InterOpVALMEVIO
             }
             catch (Exception ex)
             {
-                Utility.ShowErr(ex);
+                Utility.ShowError(ex);
                 return false;
             }
 
@@ -171,7 +171,7 @@ namespace InterOpVALMEVIO
             }
             catch (System.Exception ex)
             {
-                Utility.ShowErr(ex);
+                Utility.ShowError(ex);
                 return false;
             }
 

@@ -46,7 +46,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     return false;
                 }
 
-                View viewPlan = planViewList[0] as ViewPlan;
+                DB.View viewPlan = planViewList[0] as ViewPlan;
                 // Falls back to the active view when the first element is not a ViewPlan.
                 if (null == viewPlan)
                 {

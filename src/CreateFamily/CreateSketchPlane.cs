@@ -84,7 +84,7 @@ namespace InterOpVALMEVIO.CreateFamily
             long iWrkPlaneId = -1;
             WorkPlaneType wpType = WorkPlaneType.None;
             string guid = string.Empty;
-            DataHelper.GetInstance().ElementsOnWorkPlane.GetWorkPlane(iFormId, out iWrkPlaneId, out wpType, out guid);
+            DataHelper.GetInstance().ElementsOnWorkPlane.GetWorkPlane(iFormId, ref iWrkPlaneId, ref wpType, ref guid);
 
             if (WorkPlaneType.Level == wpType)
             {

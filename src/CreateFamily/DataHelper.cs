@@ -288,5 +288,22 @@ namespace InterOpVALMEVIO.CreateFamily
                 m_dictTypeName = value;
             }
         }
+
+        public static double GetTolerance()
+        {
+            return Utility.DOUBLE_EPS;
+        }
+
+        //两个值在容差内相等
+        public static bool IsValue(double dValue1, double dValue2)
+        {
+            return System.Math.Abs(dValue1 - dValue2) < GetTolerance();
+        }
+
+        //向量为零向量
+        public static bool IsNormalizedValue(XYZ vec)
+        {
+            return vec.GetLength() < GetTolerance();
+        }
     }
 }

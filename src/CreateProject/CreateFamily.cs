@@ -430,15 +430,15 @@ namespace InterOpVALMEVIO.CreateProject
         /// </summary>
         private void AddTypeName(string sFamilyName)
         {
-            if (DataHelper.GetInstance().TypeName.Count > 0)
+            if (InterOpVALMEVIO.CreateFamily.DataHelper.GetInstance().TypeName.Count > 0)
             {
                 Dictionary<string, string> oneDict = new Dictionary<string, string>();
-                foreach (KeyValuePair<string, string> pair in DataHelper.GetInstance().TypeName)
+                foreach (KeyValuePair<string, string> pair in InterOpVALMEVIO.CreateFamily.DataHelper.GetInstance().TypeName)
                 {
                     oneDict.Add(pair.Key, pair.Value);
                 }
                 DataHelper.GetInstance().FamilyTypeName.Add(sFamilyName, oneDict);
-                DataHelper.GetInstance().TypeName.Clear();
+                InterOpVALMEVIO.CreateFamily.DataHelper.GetInstance().TypeName.Clear();
             }
         }
 

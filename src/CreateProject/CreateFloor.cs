@@ -50,7 +50,7 @@ namespace InterOpVALMEVIO.CreateProject
                 // are created.
                 if (ConvertConfig.GetInstance().FromVALMEVIO.OnlyConvertGeometry)//若仅转换几何信息
                 {
-                    InterOpVALMEVIO.CreateFamily.ImportDwg.Import(m_rvtDoc, floorsNode, "Floor");
+                    InterOpVALMEVIO.ImportDwg.Import(m_rvtDoc, floorsNode, "Floor");
                     return true;
                 }
 
@@ -125,7 +125,7 @@ namespace InterOpVALMEVIO.CreateProject
             XmlAttribute xmlAttr = floorNode.Attributes["thickness"];
             if (null == xmlAttr)//如果板属性里没有厚度,则转二进制文件到Revit
             {
-                floorId = InterOpVALMEVIO.CreateFamily.ImportDwg.Import(m_rvtDoc, floorNode,
+                floorId = InterOpVALMEVIO.ImportDwg.Import(m_rvtDoc, floorNode,
                     Utility.GetFamilyXmlDir(floorNode.OwnerDocument),
                     new XYZ(0, 0, 0), ImportPlacement.Origin);
                 ReportStatisticsInfomation statisticsInfo = Utility.GenerateStatisticsInfo(m_rvtDoc, floorNode, VALMEVIO_TR("板"), VALMEVIO_TR("按形体转换族实例"));

@@ -5,7 +5,6 @@ using System.Xml;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using static InterOpVALMEVIO.ReadWriteManager;
 using InterOpVALMEVIO.Dlg;
 using static InterOpVALMEVIO.Utility;
 using InterOpVALMEVIO.CreateFamily;

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using static InterOpVALMEVIO.ReadWriteManager;
 using InterOpVALMEVIO.Dlg;
 using Autodesk.Revit.ApplicationServices;
 using static InterOpVALMEVIO.Utility;

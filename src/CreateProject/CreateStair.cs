@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;
-using static InterOpVALMEVIO.ReadWriteManager;
 using InterOpVALMEVIO.Dlg;
 using static InterOpVALMEVIO.Utility;
 

@@ -4,7 +4,6 @@ using System.Xml;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using static InterOpVALMEVIO.ReadWriteManager;
 using InterOpVALMEVIO.Dlg;
 
 namespace InterOpVALMEVIO.CreateProject

@@ -63,7 +63,7 @@ namespace InterOpVALMEVIO.CreateProject
                             // A missing family symbol is recorded with an invalid element id
                             // against the source id, so the failure can be traced back to its
                             // source element.
-                            DataHelper.GetInstance().ConvertFailId.Add(new Tuple<ElementId, long>(ElementId.InvalidElementId, long.Parse(nodeFloor.Attributes["id"].Value)));
+                            DataHelper.GetInstance().ConvertFailId.Add(long.Parse(nodeFloor.Attributes["id"].Value));
                             string msg = string.Format(VALMEVIO_TR("Error: 找不到族'{0}', 其类型为'{1}'."), nodeFloor.Attributes["fname"].Value, nodeFloor.Attributes["type"].Value);
                             Utility.WriteToLog(msg);
                             continue;

@@ -5,7 +5,6 @@ using Autodesk.Revit.DB;
 using RvtApplication = Autodesk.Revit.ApplicationServices.Application;
 using Autodesk.Revit.DB.Structure;
 using InterOpVALMEVIO.CreateFamily;
-using InterOpVALMEVIO.Model;
 using InterOpVALMEVIO.Dlg;
 
 namespace InterOpVALMEVIO.CreateProject

@@ -7,7 +7,6 @@ using Autodesk.Revit.DB.Structure;
 
 using RvtApplication = Autodesk.Revit.ApplicationServices.Application;
 using InterOpVALMEVIO.Dlg;
-using InterOpVALMEVIO.Model;
 
 namespace InterOpVALMEVIO.CreateProject
 {

@@ -146,7 +146,7 @@ namespace InterOpVALMEVIO.ExpressionParser
             ExprNode simpleNode = Simple_Expr();
             // At most one relational operator per level, so "a<b<c" leaves the second "<"
             // unconsumed and it is flagged by SetExpression.
-            if (m_currentToken >= ExprTokenType.ettEqual && m_currentToken <= ExprTokenType.ettLargerEqual)
+            if (m_currentToken >= ExprTokenType.ettEQ && m_currentToken <= ExprTokenType.ettGE)
             {
                 ExprNode opNode = new ExprNode();
                 opNode.NodeType = ExprType.etBinaryOperate;

@@ -249,7 +249,7 @@ namespace InterOpVALMEVIO.ParseProject
                 Utility.WriteGGPStrings(m_rvtDoc,m_xmlDoc, element, xmlElem, out bHasGGPs);
                 //GDL处理
                 if (bHasGGPs)
-                    ParseFamily.ParseInstance.ConvertParameter(m_rvtDoc, element, xmlElem);
+                    InterOpVALMEVIO.ParseFamily.ParseInstance.ConvertParameter(m_rvtDoc, element, xmlElem);
             }
         }
 

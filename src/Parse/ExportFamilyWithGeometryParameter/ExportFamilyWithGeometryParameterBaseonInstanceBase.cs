@@ -50,7 +50,68 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
         }
         public void ExportFamily(Autodesk.Revit.DB.Document rvtDoc, Autodesk.Revit.DB.Family family, ref List<NonParametricFamilyInfo> listFInfos, string sFamilyXmlPath, string sParentFamilyName, string sTempDir)
         {
-          
+            // Same steps as the XmlNode overload, but the files go straight into sFamilyXmlPath and
+            // the type aliases are returned in listFInfos for the parent family's XML.
+            string sNewName = Utility.CheckFamilyName(sParentFamilyName, family.Name);
+            if (string.Compare(sNewName, family.Name, true) != 0)
+            {
+                using (Autodesk.Revit.DB.Transaction transaction = new Autodesk.Revit.DB.Transaction(rvtDoc, "Modify family name"))
+                {
+                    transaction.Start();
+                    family.Name = sNewName;
+                    transaction.Commit();
+                }
+            }
+            if (!family.IsEditable) return;
+            Autodesk.Revit.DB.Document docFamilyEdit = rvtDoc.EditFamily(family);
+            Autodesk.Revit.DB.FamilyManager manager = docFamilyEdit.FamilyManager;
+            if (manager.Types.IsEmpty) return;
+            Autodesk.Revit.DB.FamilyType typeCurr = manager.CurrentType;
+            m_fileNamePostfix = 0;
+            foreach (Autodesk.Revit.DB.FamilyType fType in manager.Types)
+            {
+                if (!m_CacheType2ValueMap.ContainsKey(fType.Name))
+                    continue;
+                // types without geometry parameters: one file per instance with its special parameters
+                if (!m_CacheIsTypeWithGeometryParameter[fType.Name])
+                {
+                    foreach (KeyValuePair<string, Dictionary<string, Tuple<string, string>>> entry in m_CacheTypeAndInstanceSpecialParameter[fType.Name])
+                    {
+                        Autodesk.Revit.DB.Transaction transactionInstance = new Autodesk.Revit.DB.Transaction(docFamilyEdit, "Dump Instance Special Parameter");
+                        transactionInstance.Start();
+                        manager.CurrentType = fType;
+                        UpdateFamilyAccordingtoInstanceSpecialParameter(docFamilyEdit, entry.Value);
+                        transactionInstance.Commit();
+                        ExportOneFile(docFamilyEdit, family, fType, entry.Key, listFInfos, sFamilyXmlPath, sTempDir);
+                    }
+                }
+                foreach (Tuple<Dictionary<string, double>, HashSet<string>> dic in m_CacheType2ValueMap[fType.Name])
+                {
+                    Autodesk.Revit.DB.Transaction transaction = new Autodesk.Revit.DB.Transaction(docFamilyEdit, "Dump family and type and geometry parameters ");
+                    transaction.Start();
+                    manager.CurrentType = fType;
+                    UpdateFamilyAccordingtoGeometryParameter(docFamilyEdit, dic.Item1);
+                    transaction.Commit();
+                    ExportOneFile(docFamilyEdit, family, fType, string.Join(",", dic.Item2), listFInfos, sFamilyXmlPath, sTempDir);
+                }
+            }
+            Autodesk.Revit.DB.Transaction transaction1 = new Autodesk.Revit.DB.Transaction(docFamilyEdit, "Reset current type");
+            transaction1.Start();
+            manager.CurrentType = typeCurr;
+            transaction1.Commit();
+            docFamilyEdit.Close(false);
+        }
+
+        // writes Name<postfix>.xml of the family in its current state and records its alias
+        private void ExportOneFile(Autodesk.Revit.DB.Document docFamilyEdit, Autodesk.Revit.DB.Family family, Autodesk.Revit.DB.FamilyType fType, string sIds, List<NonParametricFamilyInfo> listFInfos, string sFamilyXmlPath, string sTempDir)
+        {
+            m_fileNamePostfix = m_fileNamePostfix + 1;
+            NonParametricFamilyInfo info = new NonParametricFamilyInfo();
+            info.Set(family.Name, fType.Name, m_fileNamePostfix.ToString(), sIds);
+            listFInfos.Add(info);
+            InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIOFamily();
+            convert.CreateSrcXmlTempDir(sTempDir);
+            convert.ConvertToVALMEVIO(docFamilyEdit, System.IO.Path.Combine(sFamilyXmlPath, family.Name + m_fileNamePostfix.ToString() + ".xml"), family.Name);
         }
         /// <summary>
         /// Writes one XML file per cached variant of each family type into a new GUID-named folder
@@ -60,7 +121,7 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
         public void ExportFamily(Autodesk.Revit.DB.Document rvtDoc,  Autodesk.Revit.DB.Family family, XmlNode rootNode, XmlDocument xmlDoc, string sFamilyXmlPath, string sParentFamilyName)
         {
             // firstly, check whether the family name is valid
-            string sNewName = ExportFamilyWithGeometryParameter.Utility.CheckFamilyName("", family.Name);
+            string sNewName = Utility.CheckFamilyName("", family.Name);
             // The rename is case-insensitive, so a name that differs only in case is left alone.
             // It is committed in the project document before the family is opened for editing.
             if (string.Compare(sNewName, family.Name, true) != 0)
@@ -141,7 +202,7 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
                             string sPath2 = System.IO.Path.Combine(sFamilyXmlPath1, family.Name + m_fileNamePostfix.ToString() + ".xml");
 
                             WriteBasicInfo(xmlDoc, nodeTypeAlias, family, fType, m_fileNamePostfix);
-                            InterOpToVALMEVIO.InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIO.InterOpToVALMEVIOFamily();
+                            InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIOFamily();
                             convert.CreateSrcXmlTempDir();
                             convert.ConvertToVALMEVIO(docFamilyEdit, sPath2, "");
                         }
@@ -167,7 +228,7 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
                                 xmlInstance.Value = idInstance.ToString();
                                 xmlRoot.Attributes.Append(xmlInstance);
 
-                                InterOpToVALMEVIO.InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIO.InterOpToVALMEVIOFamily();
+                                InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIOFamily();
                                 convert.CreateSrcXmlTempDir();
                                 convert.ConvertToVALMEVIO(docFamilyEdit, sPath2, "");
                             }
@@ -217,7 +278,7 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
                         xmlInstance.Value = sInstanceValues;
                         xmlRoot.Attributes.Append(xmlInstance);
 
-                        InterOpToVALMEVIO.InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIO.InterOpToVALMEVIOFamily();
+                        InterOpToVALMEVIOFamily convert = new InterOpToVALMEVIOFamily();
                         convert.CreateSrcXmlTempDir();
                         convert.ConvertToVALMEVIO(docFamilyEdit, sPath2, "");
                     }
@@ -234,17 +295,17 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
         
         public Dictionary<string,Tuple<string, string>> GetInstanceSpecialParameter(Autodesk.Revit.DB.Document rvtDoc, Autodesk.Revit.DB.FamilyInstance fInstance)
         {
-            return ExportFamilyWithGeometryParameter.Utility.GetInstanceSpecialParameter(rvtDoc, fInstance);
+            return Utility.GetInstanceSpecialParameter(rvtDoc, fInstance);
         }
 
         public void UpdateFamilyAccordingtoInstanceSpecialParameter(Autodesk.Revit.DB.Document rvtDoc, Dictionary<string, Tuple<string, string>> instanceParams)
         {
-            ExportFamilyWithGeometryParameter.Utility.UpdateFamilyAccordingtoInstanceSpecialParameter(rvtDoc, instanceParams);
+            Utility.UpdateFamilyAccordingtoInstanceSpecialParameter(rvtDoc, instanceParams);
         }
 
         private XmlElement WriteBasicInfo(XmlDocument xmlDoc, XmlNode  parentNode, Autodesk.Revit.DB.Family family, Autodesk.Revit.DB.FamilyType fType, int fileNamePostfix)
         {
-            return ExportFamilyWithGeometryParameter.Utility.WriteBasicInfo(xmlDoc, parentNode, family, fType, fileNamePostfix);
+            return Utility.WriteBasicInfo(xmlDoc, parentNode, family, fType, fileNamePostfix);
         }
 
     }
