@@ -1,0 +1,40 @@
+using InterOpVALMEVIO.ExpressionParser;
+using Xunit;
+
+namespace InterOpVALMEVIO.Tests
+{
+    public class ExprParserTests
+    {
+        static ExprParser Parse(string sFormula)
+        {
+            ExprParser parser = ExprHelper.CreateParser(ExprHelper.CreateEngine());
+            parser.SetExpression(sFormula);
+            return parser;
+        }
+
+        [Fact]
+        public void ExportUnparsesParsedFormula()
+        {
+            ExprParser parser = Parse("if(Length>=1000,(Length-100)*2,Length/2)");
+            Assert.True(parser.GetIsValid());
+            Assert.False(parser.ExistNestIf());
+            Assert.Equal("if(Length >= 1000, (Length - 100) * 2, Length / 2)", new ExprUnparser(parser.GetRootNode()).Unparser());
+        }
+
+        [Fact]
+        public void ImportFindsNamedParameters()
+        {
+            Assert.Equal(new[] { "门 宽度", "Frame Width" }, Parse("门 宽度 * 2 + Frame Width").GetAllParameters());
+        }
+
+        [Theory]
+        [InlineData("(a + b))", false, false)]
+        [InlineData("if(a > 1, if(b > 1, 1, 2), 3)", true, true)]
+        public void ErrorPaths(string sFormula, bool bValid, bool bNestIf)
+        {
+            ExprParser parser = Parse(sFormula);
+            Assert.Equal(bValid, parser.GetIsValid());
+            Assert.Equal(bNestIf, parser.ExistNestIf());
+        }
+    }
+}
