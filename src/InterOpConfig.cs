@@ -2,6 +2,7 @@ using System.Windows.Forms;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using InterOpVALMEVIO.Dlg;
 using Forms = System.Windows.Forms;
 
 namespace InterOpVALMEVIO
