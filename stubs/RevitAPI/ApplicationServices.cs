@@ -12,7 +12,7 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly List<Document> Documents = new List<Document>();
         public Creation.Application Create { get; } = new Creation.Application();
         public string VersionNumber { get { return "2018"; } }
-        public string FamilyTemplatePath { get; set; } = Path.Combine(Path.GetDirectoryName(typeof(Application).Assembly.Location), "FamilyTemplates");
+        public string FamilyTemplatePath { get; set; } = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Application).Assembly.CodeBase).LocalPath), "FamilyTemplates");
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;

@@ -293,7 +293,15 @@ namespace Autodesk.Revit.Creation
 
         public Floor NewFloor(CurveArray profile, FloorType type, Level level, bool structural) { return NewFloor(new Floor(), profile, type?.Id, level, structural); }
         public Floor NewFoundationSlab(CurveArray profile, FloorType type, Level level, bool structural, XYZ normal) { return NewFloor(new Floor(), profile, type?.Id, level, structural); }
-        public Floor NewSlab(CurveArray profile, Level level, Line slopeArrow, double slope, bool structural) { return NewFloor(new Floor { SlopeArrow = slopeArrow, Slope = slope }, profile, null, level, structural); }
+        public Floor NewSlab(CurveArray profile, Level level, Line slopeArrow, double slope, bool structural)
+        {
+            var f = NewFloor(new Floor(), profile, null, level, structural);
+            var arrow = AddCurve(slopeArrow, f.Sketch.SketchPlane, f.Sketch);
+            arrow.Category = Category.GetCategory(Doc, BuiltInCategory.OST_SketchLines);
+            arrow.AddParam(BuiltInParameter.SPECIFY_SLOPE_OR_OFFSET, StorageType.Integer, 1);
+            foreach (var b in new[] { BuiltInParameter.SLOPE_START_HEIGHT, BuiltInParameter.SLOPE_END_HEIGHT }) arrow.AddParam(b, StorageType.Double, 0.0, ParameterType.Length);
+            return f;
+        }
 
         public Opening NewOpening(Element host, CurveArray profile, bool perpendicularFace)
         {

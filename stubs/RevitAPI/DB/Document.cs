@@ -44,11 +44,11 @@ namespace Autodesk.Revit.DB
                 foreach (var (name, dir) in new[] { ("Front", -XYZ.BasisY), ("Back", XYZ.BasisY), ("Left", -XYZ.BasisX), ("Right", XYZ.BasisX) })
                     Add(new View { Name = name, ViewDirection = dir, UpDirection = XYZ.BasisZ, RightDirection = XYZ.BasisZ.CrossProduct(dir) });
                 Add(new View3D { Name = "View 1", ViewDirection = new XYZ(-1, 1, 1).Normalize() });
-                foreach (var (name, normal, dir) in new[] { ("Center (Left/Right)", XYZ.BasisX, XYZ.BasisY), ("Center (Front/Back)", XYZ.BasisY, XYZ.BasisX) })
+                foreach (var (name, normal, dir, type) in new[] { ("Center (Left/Right)", XYZ.BasisX, XYZ.BasisY, 1), ("Center (Front/Back)", XYZ.BasisY, XYZ.BasisX, 4) })
                 {
                     var rp = Add(new ReferencePlane { Name = name, BubbleEnd = dir * -10, FreeEnd = dir * 10, Normal = normal });
-                    rp.get_Parameter(BuiltInParameter.DATUM_PLANE_DEFINES_ORIGIN).Value = 1;
                     rp.get_Parameter(BuiltInParameter.DATUM_DEFINE_ORIGIN).Value = 1;
+                    rp.get_Parameter(BuiltInParameter.ELEM_REFERENCE_NAME).Value = type;
                 }
                 ActiveView = plan;
             }

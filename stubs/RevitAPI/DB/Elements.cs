@@ -52,7 +52,6 @@ namespace Autodesk.Revit.DB
     public partial class Reference
     {
         internal Reference(ElementId id, string kind = null, int index = 0) { ElementId = id; Kind = kind; Index = index; }
-        public Reference(Element e) : this(e.Id) { }
         internal string Kind;
         internal int Index;
         internal Plane Plane;
@@ -157,7 +156,6 @@ namespace Autodesk.Revit.DB
         internal ReferencePlane()
         {
             AddParam(BuiltInParameter.ELEM_REFERENCE_NAME, StorageType.Integer, 0);
-            AddParam(BuiltInParameter.DATUM_PLANE_DEFINES_ORIGIN, StorageType.Integer, 0);
             AddParam(BuiltInParameter.DATUM_DEFINE_ORIGIN, StorageType.Integer, 0);
             AddParam(BuiltInParameter.DATUM_EDITABLE, StorageType.Integer, 0);
             var t = AddParam(BuiltInParameter.DATUM_TEXT, StorageType.String);
@@ -170,8 +168,7 @@ namespace Autodesk.Revit.DB
         public XYZ Direction { get { return (FreeEnd - BubbleEnd).Normalize(); } }
         public Plane Plane { get { return GetPlane(); } }
         public Plane GetPlane() { return new Plane(Direction, Normal.CrossProduct(Direction), BubbleEnd); }
-        public Reference Reference { get { return GetReference(); } }
-        public Reference GetReference() { return new Reference(Id) { Plane = GetPlane() }; }
+        public Reference Reference { get { return new Reference(Id) { Plane = GetPlane() }; } }
         public void Flip() { Normal = Normal.Negate(); }
     }
 
@@ -214,13 +211,18 @@ namespace Autodesk.Revit.DB
 
     public partial class ImportInstance : Element
     {
-        internal ImportInstance() { AddParam(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM, StorageType.ElementId, ElementId.InvalidElementId); }
+        internal ImportInstance()
+        {
+            AddParam(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM, StorageType.ElementId, ElementId.InvalidElementId);
+            AddParam(BuiltInParameter.INSTANCE_ELEVATION_TO_LEVEL_PARAM, StorageType.Double, 0.0, ParameterType.Length);
+        }
         internal string Path;
         internal DWGImportOptions Options;
     }
 
     public partial class Opening : Element
     {
+        internal Opening() { AddParam(BuiltInParameter.HOST_LEVEL_PARAM, StorageType.ElementId, null, ParameterType.Invalid, true).Getter = () => Host?.LevelId; }
         public Element Host { get; internal set; }
         public CurveArray BoundaryCurves { get; internal set; }
         public bool IsRectBoundary { get; internal set; }

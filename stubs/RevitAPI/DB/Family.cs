@@ -35,7 +35,7 @@ namespace Autodesk.Revit.DB
 
     public partial class FamilyInstance : Element
     {
-        static readonly BuiltInParameter[] doubles = { BuiltInParameter.INSTANCE_ELEVATION_TO_LEVEL_PARAM, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM,
+        static readonly BuiltInParameter[] doubles = { BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM,
             BuiltInParameter.SCHEDULE_BASE_LEVEL_OFFSET_PARAM, BuiltInParameter.SCHEDULE_TOP_LEVEL_OFFSET_PARAM, BuiltInParameter.SLOPE_ANGLE, BuiltInParameter.STRUCTURAL_BEAM_END0_ELEVATION,
             BuiltInParameter.STRUCTURAL_BEAM_END1_ELEVATION, BuiltInParameter.STRUCTURAL_BEAM_END_LEVEL_OFFSET_PARAM, BuiltInParameter.STRUCTURAL_BEAM_END1_PERPENDICULAR_OFFSET_PARAM,
             BuiltInParameter.Y_AXIS_OFFSET_VALUE, BuiltInParameter.FAMILY_HEIGHT_PARAM };

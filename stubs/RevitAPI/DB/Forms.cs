@@ -83,7 +83,7 @@ namespace Autodesk.Revit.DB
         public Sketch Sketch { get; internal set; }
         public double StartOffset { get; set; }
         public double EndOffset { get; set; }
-        public override GeometryElement get_Geometry(Options o) { return Prism.Build(this, Sketch.Profile, Sketch.SketchPlane.GetPlane(), StartOffset, EndOffset); }
+        public override GeometryElement get_Geometry(Options o) { return Prism.Build(this, Sketch.Profile, Sketch.Profile, Sketch.SketchPlane.GetPlane(), StartOffset, EndOffset); }
     }
 
     public partial class Blend : GenericForm
@@ -101,6 +101,7 @@ namespace Autodesk.Revit.DB
         public double BottomOffset { get; set; }
         public VertexIndexPairArray GetVertexConnectionMap() { return Map; }
         public void SetVertexConnectionMap(VertexIndexPairArray map) { Map = map; }
+        public override GeometryElement get_Geometry(Options o) { return Prism.Build(this, BottomSketch.Profile, TopSketch.Profile, BottomSketch.SketchPlane.GetPlane(), BottomOffset, TopOffset); }
     }
 
     public partial class Revolution : GenericForm

@@ -24,8 +24,6 @@ namespace Autodesk.Revit.DB
         public Curve Clone() { return (Curve)MemberwiseClone(); }
         public void MakeUnbound() { Unbound = true; }
         public Curve CreateTransformed(Transform t) { var c = Transformed(t); c.P0 = P0; c.P1 = P1; return c; }
-        public Curve CreateReversed() { var c = Clone(); c.Reverse(); return c; }
-        internal virtual void Reverse() { throw new Autodesk.Revit.Exceptions.InvalidOperationException("Curve cannot be reversed."); }
         public virtual IList<XYZ> Tessellate() { return Enumerable.Range(0, 65).Select(i => At(P0 + (P1 - P0) * i / 64)).ToList(); }
         public IntersectionResult Project(XYZ p)
         {
@@ -48,7 +46,6 @@ namespace Autodesk.Revit.DB
         public XYZ Direction { get { return dir; } }
         internal override XYZ At(double t) { return origin + dir * t; }
         internal override Curve Transformed(Transform t) { return new Line { origin = t.OfPoint(origin), dir = t.OfVector(dir) }; }
-        internal override void Reverse() { origin = GetEndPoint(1); dir = dir.Negate(); }
         public override double Length { get { return IsBound ? P1 - P0 : double.PositiveInfinity; } }
         public override IList<XYZ> Tessellate() { return new List<XYZ> { GetEndPoint(0), GetEndPoint(1) }; }
         public override double Distance(XYZ p)
@@ -85,7 +82,6 @@ namespace Autodesk.Revit.DB
         double Angle(XYZ p) { var d = p - Center; var t = Math.Atan2(d.DotProduct(YDirection), d.DotProduct(XDirection)); return t <= 1e-12 ? t + 2 * Math.PI : t; }
         internal override XYZ At(double t) { return Center + XDirection * (Radius * Math.Cos(t)) + YDirection * (Radius * Math.Sin(t)); }
         internal override Curve Transformed(Transform t) { return new Arc { Center = t.OfPoint(Center), Radius = Radius, XDirection = t.OfVector(XDirection), YDirection = t.OfVector(YDirection) }; }
-        internal override void Reverse() { YDirection = YDirection.Negate(); double a = -P1, b = -P0; P0 = a; P1 = b; }
         public override double Length { get { return Radius * Math.Abs(P1 - P0); } }
         public override bool IsBound { get { return !Unbound && Math.Abs(P1 - P0) < 2 * Math.PI - 1e-9; } }
     }
@@ -104,7 +100,6 @@ namespace Autodesk.Revit.DB
         }
         internal override XYZ At(double t) { return Center + XDirection * (RadiusX * Math.Cos(t)) + YDirection * (RadiusY * Math.Sin(t)); }
         internal override Curve Transformed(Transform t) { return new Ellipse { Center = t.OfPoint(Center), RadiusX = RadiusX, RadiusY = RadiusY, XDirection = t.OfVector(XDirection), YDirection = t.OfVector(YDirection) }; }
-        internal override void Reverse() { YDirection = YDirection.Negate(); double a = -P1, b = -P0; P0 = a; P1 = b; }
         public override bool IsBound { get { return !Unbound && Math.Abs(P1 - P0) < 2 * Math.PI - 1e-9; } }
     }
 
@@ -164,7 +159,7 @@ namespace Autodesk.Revit.DB
         public Plane(XYZ normal, XYZ origin)
         {
             Normal = normal.Normalize(); Origin = origin;
-            XVec = (Math.Abs(Normal.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).CrossProduct(Normal).Normalize();
+            XVec = (Math.Abs(Normal.Z) > 0.9 ? XYZ.BasisX - Normal * Normal.X : XYZ.BasisZ.CrossProduct(Normal)).Normalize();
             YVec = Normal.CrossProduct(XVec);
         }
         public Plane(XYZ x, XYZ y, XYZ origin) { XVec = x.Normalize(); YVec = y.Normalize(); Normal = XVec.CrossProduct(YVec).Normalize(); Origin = origin; }
@@ -227,7 +222,6 @@ namespace Autodesk.Revit.DB
     {
         internal GeometryElement Symbol = new GeometryElement();
         public Transform Transform { get; internal set; } = Transform.Identity;
-        public GeometryElement GetSymbolGeometry() { return Symbol; }
         public GeometryElement GetInstanceGeometry()
         {
             var g = new GeometryElement();

@@ -83,14 +83,10 @@ namespace Autodesk.Revit.DB
 
     public partial class Floor : HostObject
     {
-        internal Line SlopeArrow;
-        internal double Slope;
         internal Floor()
         {
             AddParam(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, StorageType.Double, 0.0, ParameterType.Length);
-            foreach (var b in new[] { BuiltInParameter.SLOPE_START_HEIGHT, BuiltInParameter.SLOPE_END_HEIGHT })
-                AddParam(b, StorageType.Double, 0.0, ParameterType.Length);
-            foreach (var b in new[] { BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, BuiltInParameter.ROOF_SLOPE_ARROW_SHOW, BuiltInParameter.SPECIFY_SLOPE_OR_OFFSET, BuiltInParameter.ELEM_CATEGORY_PARAM_MT })
+            foreach (var b in new[] { BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, BuiltInParameter.ROOF_SLOPE_ARROW_SHOW, BuiltInParameter.ELEM_CATEGORY_PARAM_MT })
                 AddParam(b, StorageType.Integer, 0);
             var t = AddParam(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, StorageType.Double, null, ParameterType.Length, true);
             t.Getter = () => FloorType?.DefaultThickness ?? 0;
@@ -100,7 +96,7 @@ namespace Autodesk.Revit.DB
         {
             var top = (Document.GetElement(LevelId) as Level)?.Elevation ?? 0;
             top += get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble();
-            return Prism.Build(this, Sketch.Profile, new Plane(XYZ.BasisZ, XYZ.Zero), top - get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM).AsDouble(), top);
+            return Prism.Build(this, Sketch.Profile, Sketch.Profile, new Plane(XYZ.BasisZ, XYZ.Zero), top - get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM).AsDouble(), top);
         }
     }
 

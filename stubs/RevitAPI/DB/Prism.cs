@@ -4,14 +4,15 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    // Builds the faces of a straight prism from profile loops: face 0 top, face 1 bottom, then one per profile curve.
+    // Faces of a form swept straight along a plane normal: face 0 top, face 1 bottom, then one per profile curve.
     static class Prism
     {
-        internal static GeometryElement Build(Element owner, CurveArrArray loops, Plane plane, double a, double b)
+        internal static GeometryElement Build(Element owner, CurveArrArray bottom, CurveArrArray top, Plane plane, double a, double b)
         {
             var g = new GeometryElement();
-            var curves = loops.Items.SelectMany(l => l.Items).ToList();
-            if (curves.Count == 0) return g;
+            var curves = bottom.Items.SelectMany(l => l.Items).ToList();
+            var tops = top.Items.SelectMany(l => l.Items).ToList();
+            if (curves.Count == 0 || tops.Count == 0) return g;
             XYZ n = plane.Normal;
             if (b < a) { n = n.Negate(); a = -a; b = -b; }
             double baseH = plane.Origin.DotProduct(n);
@@ -22,45 +23,43 @@ namespace Autodesk.Revit.DB
             {
                 var f = new PlanarFace { Origin = o, FaceNormal = normal, XVector = x };
                 f.Reference = new Reference(owner.Id, "SURFACE", idx++) { Plane = new Plane(x, f.YVector, o) };
-                return f;
-            }
-            PlanarFace Cap(double t, XYZ normal)
-            {
-                var f = Planar(At(curves[0].GetEndPoint(0), t), normal, plane.XVec);
                 solid.Faces.Items.Add(f);
                 return f;
             }
-            var top = Cap(b, n);
-            var bottom = Cap(a, n.Negate());
-            foreach (var loop in loops.Items)
+            var topFace = Planar(At(tops[0].GetEndPoint(0), b), n, plane.XVec);
+            var bottomFace = Planar(At(curves[0].GetEndPoint(0), a), n.Negate(), plane.XVec);
+            var topLoop = new EdgeArray();
+            var bottomLoop = new EdgeArray();
+            foreach (var loop in bottom.Items)
             {
                 var pts = loop.Items.Select(c => c.GetEndPoint(0)).ToList();
                 double area = 0;
                 for (int i = 0; i < pts.Count; i++) area += pts[i].CrossProduct(pts[(i + 1) % pts.Count]).DotProduct(n);
-                var topLoop = new EdgeArray();
-                var bottomLoop = new EdgeArray();
                 foreach (var c in loop.Items)
                 {
+                    var k = curves.IndexOf(c);
+                    var t = tops[k < tops.Count ? k : tops.Count - 1];
+                    XYZ p0 = At(c.GetEndPoint(0), a), p1 = At(c.GetEndPoint(1), a), q0 = At(t.GetEndPoint(0), b);
+                    var normal = (p1 - p0).CrossProduct(q0 - p0).Normalize();
                     Face side;
-                    if (c is Line l)
+                    if (c is Line && t is Line && System.Math.Abs((At(t.GetEndPoint(1), b) - p0).DotProduct(normal)) < 1e-9)
+                        side = Planar(p0, area >= 0 ? normal : normal.Negate(), (p1 - p0).Normalize());
+                    else
                     {
-                        var d = l.Direction;
-                        side = Planar(At(l.GetEndPoint(0), a), (area >= 0 ? d.CrossProduct(n) : n.CrossProduct(d)).Normalize(), d);
+                        side = new Face { Reference = new Reference(owner.Id, "SURFACE", idx++) };
+                        solid.Faces.Items.Add(side);
                     }
-                    else side = new Face { Reference = new Reference(owner.Id, "SURFACE", idx++) };
-                    solid.Faces.Items.Add(side);
-                    foreach (var (face, arr, t) in new[] { (top, topLoop, b), (bottom, bottomLoop, a) })
+                    foreach (var (face, arr, crv, h) in new[] { (topFace, topLoop, t, b), (bottomFace, bottomLoop, c, a) })
                     {
-                        var moved = Transform.CreateTranslation(At(c.GetEndPoint(0), t) - c.GetEndPoint(0));
-                        var e = new Edge { C = c.CreateTransformed(moved), Reference = new Reference(owner.Id, "LINEAR", solid.Edges.Size) };
+                        var e = new Edge { C = crv.CreateTransformed(Transform.CreateTranslation(At(crv.GetEndPoint(0), h) - crv.GetEndPoint(0))), Reference = new Reference(owner.Id, "LINEAR", solid.Edges.Size) };
                         e.Faces[0] = face; e.Faces[1] = side;
                         arr.Items.Add(e);
                         solid.Edges.Items.Add(e);
                     }
                 }
-                top.EdgeLoops.Items.Add(topLoop);
-                bottom.EdgeLoops.Items.Add(bottomLoop);
             }
+            topFace.EdgeLoops.Items.Add(topLoop);
+            bottomFace.EdgeLoops.Items.Add(bottomLoop);
             g.Items.Add(solid);
             return g;
         }
