@@ -1,0 +1,107 @@
+/* Stand-in for the exchange-file converter BmInterOpRevitProject.dll (older name InterOpRevitProject.dll).
+   The real one reads the exchange program's binary format; here the file at sPath holds its output already,
+   the "InterOpToRevit" XML text. Answers are UTF-16, kept until the next call. */
+#include "u16.h"
+#include <stdio.h>
+#include <libxml/xpath.h>
+
+static uint16_t *result;
+
+static const uint16_t *answer(const char *s)
+{
+    free(result);
+    result = to16(s, NULL);
+    return result;
+}
+
+const uint16_t *ConvertToRevit(const uint16_t *sPath, int bInitVALMEVIO)
+{
+    char *p = to8(sPath), *text = NULL;
+    size_t n = 0, r;
+    FILE *f = fopen(p, "rb");
+    free(p);
+    if (!f) return answer("OpenBmkFileFailed");
+    do {
+        text = realloc(text, n + 65537);
+        r = fread(text + n, 1, 65536, f);
+        n += r;
+    } while (r > 0);
+    text[n] = 0;
+    answer(ferror(f) ? "OpenBmkFileFailed" : text);
+    fclose(f);
+    free(text);
+    return result;
+}
+
+/* Evaluates an XPath string expression about the element with the given id, e.g. its type. */
+static xmlChar *value(xmlXPathContextPtr ctx, const char *fmt, const char *id)
+{
+    char q[512];
+    snprintf(q, sizeof q, fmt, id);
+    xmlXPathObjectPtr o = xmlXPathEvalExpression(BAD_CAST q, ctx);
+    xmlChar *s = xmlStrdup(o && o->stringval ? o->stringval : BAD_CAST "");
+    xmlXPathFreeObject(o);
+    return s;
+}
+
+/* For each id: an element of the file with family name and type is exported as its geometry, <id>.dwg in
+   sOutputPath (the element itself stands for the geometry), and listed under Instances with its attributes;
+   any other id is listed under ExportedSummaryNodes with the reason. FamilyXmlDir names sOutputPath. */
+const uint16_t *ConvertToRevitByGeometry(const uint16_t *sPath, const uint16_t *sOutputPath, const uint16_t *sIds, int bInitVALMEVIO)
+{
+    char *p = to8(sPath), *dir = to8(sOutputPath), *ids = to8(sIds), *id, *save, file[4096];
+    xmlDocPtr in = xmlReadFile(p, NULL, XML_PARSE_NOERROR | XML_PARSE_NOWARNING), out = xmlNewDoc(BAD_CAST "1.0");
+    xmlNodePtr root = xmlNewNode(NULL, BAD_CAST "InterOpToRevit"), instances, summary, e;
+    xmlXPathContextPtr ctx;
+    xmlChar *buf;
+    int len;
+    free(p);
+    if (!in) {
+        free(dir);
+        free(ids);
+        xmlFreeDoc(out);
+        xmlFreeNode(root);
+        return answer("OpenBmkFileFailed");
+    }
+    xmlDocSetRootElement(out, root);
+    xmlNewProp(xmlNewChild(root, NULL, BAD_CAST "FamilyXmlDir", NULL), BAD_CAST "dir", BAD_CAST dir);
+    instances = xmlNewChild(root, NULL, BAD_CAST "Instances", NULL);
+    summary = xmlNewChild(root, NULL, BAD_CAST "ExportedSummaryNodes", NULL);
+    ctx = xmlXPathNewContext(in);
+    for (id = strtok_r(ids, ",", &save); id; id = strtok_r(NULL, ",", &save)) {
+        char q[256];
+        snprintf(q, sizeof q, "//*[@id='%s']", id);
+        xmlXPathObjectPtr o = xmlXPathEvalExpression(BAD_CAST q, ctx);
+        e = o && o->nodesetval && o->nodesetval->nodeNr ? o->nodesetval->nodeTab[0] : NULL;
+        if (e && xmlHasProp(e, BAD_CAST "fname") && xmlHasProp(e, BAD_CAST "type")) {
+            snprintf(file, sizeof file, "%s/%s.dwg", dir, id);
+            FILE *f = fopen(file, "w");
+            if (f) {
+                xmlElemDump(f, in, e);
+                fclose(f);
+            }
+            xmlNodeSetName(xmlAddChild(instances, xmlDocCopyNode(e, out, 2)), BAD_CAST "Instance");
+        } else {
+            xmlNodePtr s = xmlNewChild(summary, NULL, BAD_CAST "Element", NULL);
+            xmlChar *v[3] = { value(ctx, "name((//*[@id='%s'])[1])", id),
+                value(ctx, "string(//Level[@id=string((//*[@id='%s'])[1]/@levelId)]/@name)", id),
+                value(ctx, "string((//*[@id='%s'])[1]/@type)", id) };
+            xmlNewProp(s, BAD_CAST "ID", BAD_CAST id);
+            xmlNewProp(s, BAD_CAST "Category", v[0]);
+            xmlNewProp(s, BAD_CAST "Storey", v[1]);
+            xmlNewProp(s, BAD_CAST "Type", v[2]);
+            xmlNewProp(s, BAD_CAST "Reason", BAD_CAST (e ? "no family name or type" : "id not in file"));
+            for (int i = 0; i < 3; i++) xmlFree(v[i]);
+        }
+        xmlXPathFreeObject(o);
+    }
+    xmlXPathFreeContext(ctx);
+    xmlDocDumpFormatMemoryEnc(out, &buf, &len, "UTF-8", 1);
+    answer((char *)buf);
+    xmlFree(buf);
+    xmlFreeDoc(out);
+    xmlFreeDoc(in);
+    free(dir);
+    free(ids);
+    return result;
+}
