@@ -2,7 +2,7 @@
 # Builds the add-in, the Revit stand-ins, the host and the tests into bin/; `./build.sh test` also runs the tests.
 set -e
 cd "$(dirname "$0")"
-for p in tests/InterOpVALMEVIO.Tests.csproj stubs/RevitHost/RevitHost.csproj; do
+for p in tests/InterOpVALMEVIO.Tests.csproj stubs/RevitHost/RevitHost.csproj InterOpVALMEVIOHelper/InterOpVALMEVIOHelper.csproj; do
     [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
 done
 [ -f stubs/native/build.sh ] && bash stubs/native/build.sh bin
