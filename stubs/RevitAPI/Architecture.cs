@@ -9,13 +9,7 @@ namespace Autodesk.Revit.DB.Architecture
 
     public partial class TopographySurface : Element
     {
-        readonly List<XYZ> points = new List<XYZ>();
-        public static TopographySurface Create(Document document, IList<XYZ> points)
-        {
-            var s = new TopographySurface();
-            s.points.AddRange(points);
-            return document.Add(s);
-        }
-        public IList<XYZ> GetBoundaryPoints() { return new List<XYZ>(points); }
+        // Nothing in src/ makes a topography surface, so it has no boundary points.
+        public IList<XYZ> GetBoundaryPoints() { return new List<XYZ>(); }
     }
 }
