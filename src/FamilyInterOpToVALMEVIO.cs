@@ -75,6 +75,7 @@ namespace InterOpVALMEVIO
                 m_sSet = new SortedSet<string>();
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(defaultConfigFile);
+                defaultConfigFile.Close();
                 XmlNode whiteListItems = xmlDoc.SelectSingleNode("//Config/RevitToVALMEVIO/WhiteListItems");
                 // A missing WhiteListItems node or familyCategory attribute throws and leaves a
                 // partially filled set cached.

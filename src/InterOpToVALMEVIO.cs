@@ -62,6 +62,7 @@ namespace InterOpVALMEVIO
                 XmlReader sfile = ConvertConfig.GetConfigFile();
                 XmlDocument doc = new XmlDocument();
                 doc.Load(sfile);
+                sfile.Close();
                 // If the WhiteListItems node is missing, node is null and the loop throws; every
                 // item must carry a familyCategory attribute.
                 XmlNode node = doc.SelectSingleNode("//Config/RevitToVALMEVIO/WhiteListItems");

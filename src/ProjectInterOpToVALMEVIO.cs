@@ -77,6 +77,7 @@ namespace InterOpVALMEVIO
                 m_sSet = new SortedSet<string>();
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(defaultConfigFile);
+                defaultConfigFile.Close();
                 XmlNode whiteListItems = xmlDoc.SelectSingleNode("//Config/RevitToVALMEVIO/WhiteListItems");
                 // Throws if the WhiteListItems node is absent; after a throw m_sSet holds an empty
                 // set and is not reloaded.
