@@ -117,8 +117,6 @@ namespace InterOpVALMEVIO.CreateProject
                     }
 
                     XmlOperationUtils.AddXmlNodeRecord(ref doc, pointFamilyRootNode.Name, pointFamilyNode, false);
-                    // Success is recorded here with eleId, but CreateOnePointInstance never
-                    // assigns it, so the recorded id is always InvalidElementId.
                     DataHelper.AddConvertSucceededObject(eleId, long.Parse(pointFamilyNode.Attributes["id"].Value));
                 }
             }
@@ -208,6 +206,7 @@ namespace InterOpVALMEVIO.CreateProject
                         InterOpVALMEVIO.Utility.RotateElement(m_rvtDoc, instance.Id, pointFamilyNode);
                         trans1.Commit();
                     }
+                    eleId = instance.Id;
                 }
             }
             // When mirroring deletes the original and the lookup of the copy fails, instance is
