@@ -61,9 +61,9 @@ namespace InterOpVALMEVIO.ParseFamily
                         if (null == def)
                             continue;
 
-                        if ((int)BuiltInParameter.DATUM_EDITABLE == (int)def.BuiltInParameter)
+                        if ((int)BuiltInParameter.ELEM_REFERENCE_NAME == (int)def.BuiltInParameter)
                         {
-                            // Stores the integer value of the datum-editable parameter as isRef.
+                            // Stores the integer value of the Is Reference parameter as isRef.
                             eleRefPlane.SetAttribute("isRef", param.AsInteger().ToString());
                         }
                         else if ((int)BuiltInParameter.DATUM_DEFINE_ORIGIN == (int)def.BuiltInParameter)

@@ -99,20 +99,21 @@ namespace Autodesk.Revit.DB
         Z_JUSTIFICATION = -1100064,
     }
 
+    // Numbered as Revit numbers them (src/ compares the numbers, e.g. Length = 4).
     public enum ParameterType
     {
         Invalid,
-        Angle,
-        Area,
-        HVACCrossSectionDimension,
-        Integer,
-        Length,
-        LinearMoment,
-        Material,
-        Number,
         Text,
+        Integer,
+        Number,
+        Length,
+        Area,
         Volume,
+        Angle,
+        Material = 9,
         YesNo,
+        HVACCrossSectionDimension,
+        LinearMoment,
     }
 
     public enum BuiltInParameterGroup
