@@ -139,7 +139,7 @@ namespace InterOpVALMEVIO
         private void ConvertFamily(IList<Element> listFamilyInstance, ref string sTempDir)
         {
             ParseProject.ParseFamily parseFamily = new ParseProject.ParseFamily(m_rvtDoc, m_xmlDoc);
-            parseFamily.CreateFamilyXmlDir(ref sTempDir);
+            parseFamily.Parse(listFamilyInstance, ref sTempDir);
         }
 
         /// <summary>
