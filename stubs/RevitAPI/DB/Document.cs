@@ -125,6 +125,7 @@ namespace Autodesk.Revit.DB
         {
             if (family?.FamilyDocument == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The family is not editable.");
             if (!Application.Documents.Contains(family.FamilyDocument)) Application.Documents.Add(family.FamilyDocument);
+            family.FamilyDocument.Title = family.Name;
             return family.FamilyDocument;
         }
 
@@ -167,12 +168,13 @@ namespace Autodesk.Revit.DB
     {
         readonly Document doc;
         SortedDictionary<int, Element> before;
+        Dictionary<Element, string> names;
         TransactionStatus status = TransactionStatus.Uninitialized;
         public Transaction(Document doc) : this(doc, "") { }
         public Transaction(Document doc, string name) { this.doc = doc; Name = name; }
         public string Name { get; set; }
         int Scope { get { return this is TransactionGroup ? 0 : 1; } }
-        public TransactionStatus Start() { before = new SortedDictionary<int, Element>(doc.Elements); doc.OpenScopes += Scope; return status = TransactionStatus.Started; }
+        public TransactionStatus Start() { before = new SortedDictionary<int, Element>(doc.Elements); names = before.Values.ToDictionary(e => e, e => e.Name); doc.OpenScopes += Scope; return status = TransactionStatus.Started; }
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Commit()
         {
@@ -189,6 +191,7 @@ namespace Autodesk.Revit.DB
             {
                 doc.OpenScopes -= Scope;
                 doc.Elements = before;
+                foreach (var n in names) if (n.Key.Name != n.Value) n.Key.Name = n.Value;
             }
             return status = TransactionStatus.RolledBack;
         }
