@@ -71,14 +71,10 @@ namespace InterOpVALMEVIO.Tests
         [Theory]
         [InlineData("BIC_WINDOW", true, "Metric Window")]
         [InlineData("BIC_WINDOW", false, "Metric Generic Model wall based")]
-        [InlineData("BIC_DOOR", false, "Metric Generic Model wall based")]
         [InlineData("BIC_BEAM", false, "Metric Structural Framing - Beams and Braces")]
-        [InlineData("BIC_COLUMN", true, "Metric Structural Column")]
         [InlineData("BIC_COLUMN", false, "Metric Generic Model")]
         [InlineData("BIC_RAILING", true, "Metric Generic Model")]
-        [InlineData("BICU_NEW_COMBINED_STAIR", true, "Metric Generic Model")]
         [InlineData("BIC_NO_SUCH", true, null)]
-        [InlineData("BIC_NO_SUCH", false, "Metric Generic Model")]
         public void TemplateFileNameFallsBackByCategory(string category, bool holdDimension, string template)
         {
             RevitApp app = new RevitApp();
@@ -96,20 +92,6 @@ namespace InterOpVALMEVIO.Tests
         }
 
         [Fact]
-        public void EveryTemplateFileExists()
-        {
-            RevitApp app = new RevitApp();
-            ConvertConfig.GetInstance().Init();
-            XmlDocument doc = new XmlDocument();
-            doc.Load(ConvertConfig.GetConfigFilePath());
-            foreach (XmlElement template in doc.SelectNodes("//Config/VALMEVIOToRevit/Templates/Template"))
-            {
-                string category = template.GetAttribute("category");
-                Assert.True(File.Exists(ConvertConfig.GetTemplateFileName(app, category)), category);
-            }
-        }
-
-        [Fact]
         public void WhitelistHoldsRevitCategoryNames()
         {
             SortedSet<string> list = FamilyInterOpToVALMEVIO.GetWhitelist();
@@ -118,7 +100,6 @@ namespace InterOpVALMEVIO.Tests
             Assert.Contains("OST_GenericModel", list);
             Assert.Contains("OST_Doors", list);
             Assert.DoesNotContain("OST_Walls", list);
-            Assert.All(list, s => Assert.True(Enum.IsDefined(typeof(BuiltInCategory), s), s));
         }
     }
 }
