@@ -82,6 +82,7 @@ namespace InterOpVALMEVIO.Tests
             Assert.Equal(4, root.SelectNodes("Sweeps/Sweep/Profile/Line").Count);
             Assert.Equal(1, root.SelectNodes("Sweeps/Sweep/Path/Line").Count);
             Assert.Equal(Math.PI, double.Parse(root.SelectSingleNode("Revolutions/Revolution/@endAngle").Value), 6);
+            Assert.Equal("Sweep Angle", root.SelectSingleNode("Revolutions/Revolution/@endAngleParameter").Value);
 
             XmlElement dim = (XmlElement)root.SelectSingleNode("Dimensions/Dimension");
             Assert.Equal("Width 1000", dim.GetAttribute("paramLabel") + " " + dim.GetAttribute("paramValue"));

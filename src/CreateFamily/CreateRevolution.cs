@@ -103,9 +103,9 @@ namespace InterOpVALMEVIO.CreateFamily
 
         private void SetRevolutionAssociateParameter(XmlNode xmlNode, Element ele)
         {
-            SetAssociateParameter(ele, xmlNode.Attributes["startParam"], BuiltInParameter.CIRCLE_BEGIN_END_ANGLE);
+            SetAssociateParameter(ele, xmlNode.Attributes["startParam"], BuiltInParameter.REVOLUTION_START_ANGLE);
 
-            SetAssociateParameter(ele, xmlNode.Attributes["endParam"], BuiltInParameter.CIRCLE_BEGIN_END_ANGLE_SECOND);
+            SetAssociateParameter(ele, xmlNode.Attributes["endParam"], BuiltInParameter.REVOLTION_END_ANGLE);
 
             SetAssociateParameter(ele, xmlNode.Attributes["materialParam"], BuiltInParameter.ELEM_MATERIAL_COMMON_PARAM);
         }

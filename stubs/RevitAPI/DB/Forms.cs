@@ -110,8 +110,6 @@ namespace Autodesk.Revit.DB
         {
             Bind(BuiltInParameter.REVOLUTION_START_ANGLE, () => StartAngle, v => StartAngle = v, ParameterType.Angle);
             Bind(BuiltInParameter.REVOLTION_END_ANGLE, () => EndAngle, v => EndAngle = v, ParameterType.Angle);
-            AddParam(BuiltInParameter.CIRCLE_BEGIN_END_ANGLE, StorageType.Double, 0.0, ParameterType.Angle);
-            AddParam(BuiltInParameter.CIRCLE_BEGIN_END_ANGLE_SECOND, StorageType.Double, 0.0, ParameterType.Angle);
             AddParam(BuiltInParameter.ELEM_MATERIAL_COMMON_PARAM, StorageType.ElementId, ElementId.InvalidElementId, ParameterType.Material);
         }
         public Sketch Sketch { get; internal set; }
