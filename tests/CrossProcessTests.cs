@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -50,7 +51,9 @@ namespace InterOpVALMEVIO.Tests
             string file = Path.GetTempFileName();
             File.WriteAllText(file, text);
             Process helper = Process.Start(new ProcessStartInfo(Path.Combine(Bin, "InterOpVALMEVIOHelper.exe"), "\"" + file + "\"") { UseShellExecute = false });
-            Assert.Equal(text, new NamedPipeServer("InterOpVALMEVIOPipe").Read());
+            string inProcess = Marshal.PtrToStringUni(ProjectInterOpFromVALMEVIO.ConvertToRevit(file, true));
+            Assert.Contains("\n\n", inProcess);
+            Assert.Equal(inProcess, new NamedPipeServer("InterOpVALMEVIOPipe").Read());
             helper.WaitForExit();
             File.Delete(file);
         }

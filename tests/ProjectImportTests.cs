@@ -59,6 +59,35 @@ namespace InterOpVALMEVIO.Tests
                 Assert.Equal(n.Split('=')[1], log.SelectNodes("/InterOpToRevit/" + n.Split('=')[0]).Count.ToString());
         }
 
+        // A copy of projectimport.gac whose door has no host wall, so that the door takes the second
+        // (geometry) pass; its families are in a copy of projectfamilies.
+        static string FileWithDoorWithoutHost()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var xml = new XmlDocument();
+            xml.Load(Path.Combine(Data, "projectimport.gac"));
+            xml.SelectSingleNode("//Door/@hostId").Value = "99";
+            xml.SelectSingleNode("//FamilyXmlDir/@dir").Value = Directory.CreateDirectory(Path.Combine(dir, "families")).FullName;
+            foreach (string f in Directory.GetFiles(Path.Combine(Data, "projectfamilies")))
+                File.Copy(f, Path.Combine(dir, "families", Path.GetFileName(f)));
+            xml.Save(Path.Combine(dir, "project.gac"));
+            return Path.Combine(dir, "project.gac");
+        }
+
+        [Fact]
+        public void FamilyFolderOfTheFileStaysForTheNextImport()
+        {
+            // The converter hands the families on in a folder of its own, which the second pass deletes.
+            string file = FileWithDoorWithoutHost(), message;
+            for (int run = 0; run < 2; run++)
+            {
+                Document doc = app.NewProjectDocument("");
+                Assert.Equal(Result.Succeeded, Run(doc, file, Path.GetTempPath(), out message));
+                Assert.Equal("Column", All<FamilyInstance>(doc).Single().Symbol.Family.Name);
+            }
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(file), "families", "Door.xml")));
+        }
+
         [Fact]
         public void GeometryOnlyImportsBodiesAsImportInstances()
         {

@@ -3,6 +3,8 @@
    the "InterOpToRevit" XML text. Answers are UTF-16, kept until the next call. */
 #include "u16.h"
 #include <stdio.h>
+#include <dirent.h>
+#include <sys/stat.h>
 #include <libxml/xpath.h>
 
 static uint16_t *result;
@@ -14,22 +16,67 @@ static const uint16_t *answer(const char *s)
     return result;
 }
 
+/* Copies the plain files of folder from into folder to. */
+static void copy_files(const char *from, const char *to)
+{
+    DIR *d = opendir(from);
+    struct dirent *e;
+    struct stat st;
+    char a[4096], b[4096], buf[65536];
+    size_t r;
+    while (d && (e = readdir(d))) {
+        snprintf(a, sizeof a, "%s/%s", from, e->d_name);
+        snprintf(b, sizeof b, "%s/%s", to, e->d_name);
+        if (stat(a, &st) || !S_ISREG(st.st_mode)) continue;
+        FILE *i = fopen(a, "rb"), *o = i ? fopen(b, "wb") : NULL;
+        while (o && (r = fread(buf, 1, sizeof buf, i)) > 0) fwrite(buf, 1, r, o);
+        if (o) fclose(o);
+        if (i) fclose(i);
+    }
+    if (d) closedir(d);
+}
+
+/* As the real converter does, the answer's title names the converted file, and the family files go to a new
+   temporary folder of the converter's own, which FamilyXmlDir names (the import deletes it). */
 const uint16_t *ConvertToRevit(const uint16_t *sPath, int bInitVALMEVIO)
 {
-    char *p = to8(sPath), *text = NULL;
+    char *p = to8(sPath), *text = NULL, tmp[4096];
     size_t n = 0, r;
     FILE *f = fopen(p, "rb");
-    free(p);
-    if (!f) return answer("OpenBmkFileFailed");
+    if (!f) {
+        free(p);
+        return answer("OpenBmkFileFailed");
+    }
     do {
         text = realloc(text, n + 65537);
         r = fread(text + n, 1, 65536, f);
         n += r;
     } while (r > 0);
     text[n] = 0;
+    xmlDocPtr doc = ferror(f) ? NULL : xmlReadMemory(text, n, NULL, NULL, XML_PARSE_NOERROR | XML_PARSE_NOWARNING);
     answer(ferror(f) ? "OpenBmkFileFailed" : text);
     fclose(f);
     free(text);
+    if (doc) {
+        xmlNodePtr root = xmlDocGetRootElement(doc), e;
+        xmlChar *dir, *buf;
+        int len;
+        xmlSetProp(root, BAD_CAST "title", BAD_CAST p);
+        for (e = root->children; e; e = e->next)
+            if (e->type == XML_ELEMENT_NODE && !xmlStrcmp(e->name, BAD_CAST "FamilyXmlDir") && (dir = xmlGetProp(e, BAD_CAST "dir"))) {
+                snprintf(tmp, sizeof tmp, "%s/InterOpToRevitXXXXXX", getenv("TMPDIR") ? getenv("TMPDIR") : "/tmp");
+                if (*dir && mkdtemp(tmp)) {
+                    copy_files((char *)dir, tmp);
+                    xmlSetProp(e, BAD_CAST "dir", BAD_CAST tmp);
+                }
+                xmlFree(dir);
+            }
+        xmlDocDumpMemoryEnc(doc, &buf, &len, "UTF-8");
+        answer((char *)buf);
+        xmlFree(buf);
+        xmlFreeDoc(doc);
+    }
+    free(p);
     return result;
 }
 
