@@ -209,11 +209,18 @@ namespace InterOpVALMEVIO
             {
                 trans.Start();
 
-                foreach (List<GeometryObject> shapes in shapesList)
+                XmlNodeList nodes = instancesNode.SelectNodes(sNodeName);
+                for (int i = 0; i < shapesList.Count; i++)
                 {
-
+                    DirectShape directShape = DirectShape.CreateElement(rvtDoc, catagoryId);
+                    directShape.SetShape(shapesList[i]);
+                    tupleInstance.Add(new System.Tuple<ElementId, long>(directShape.Id, long.Parse(nodes[i].Attributes["id"].Value)));
                 }
                 trans.Commit();
+                foreach (System.Tuple<ElementId, long> item in tupleInstance)
+                {
+                    InterOpVALMEVIO.CreateProject.DataHelper.AddConvertSucceededGeoObject(item.Item1, item.Item2);
+                }
                 System.GC.Collect();
             }
 
@@ -527,7 +534,9 @@ namespace InterOpVALMEVIO
         /// <returns></returns>
         public static ElementId GenerateGenericModelInDoc(Document rvtDoc, List<GeometryObject> geoList)
         {
-            ElementId neleId = ElementId.InvalidElementId;
+            DirectShape directShape = DirectShape.CreateElement(rvtDoc, new ElementId(BuiltInCategory.OST_GenericModel));
+            directShape.SetShape(geoList);
+            ElementId neleId = directShape.Id;
             return neleId;
         }
 

@@ -75,7 +75,7 @@ namespace InterOpVALMEVIO.Tests
         }
 
         [Fact]
-        public void FamilyFolderOfTheFileStaysForTheNextImport()
+        public void DoorWithoutHostComesInByItsGeometryAndTheFamilyFolderStays()
         {
             // The converter hands the families on in a folder of its own, which the second pass deletes.
             string file = FileWithDoorWithoutHost(), message;
@@ -83,18 +83,20 @@ namespace InterOpVALMEVIO.Tests
             {
                 Document doc = app.NewProjectDocument("");
                 Assert.Equal(Result.Succeeded, Run(doc, file, Path.GetTempPath(), out message));
-                Assert.Equal("Column", All<FamilyInstance>(doc).Single().Symbol.Family.Name);
+                Assert.Equal(new[] { "Column", "Door_20" }, All<FamilyInstance>(doc).Select(i => i.Symbol.Family.Name).OrderBy(n => n));
+                Document door = doc.EditFamily(All<Family>(doc).Single(f => f.Name == "Door_20"));
+                Assert.Equal((int)BuiltInCategory.OST_GenericModel, All<DirectShape>(door).Single().Category.Id.IntegerValue);
             }
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(file), "families", "Door.xml")));
         }
 
         [Fact]
-        public void GeometryOnlyImportsBodiesAsImportInstances()
+        public void GeometryOnlyImportsBodiesAsImportInstancesAndPointFamiliesAsDirectShapes()
         {
             // The converter stand-in exports the bodies of the given ids as <id>.dwg into the folder.
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             string gac = Path.Combine(Data, "projectimport.gac");
-            Marshal.PtrToStringUni(CreateProject.CreateGeometry.ConvertToRevitByGeometry(gac, dir, "10,11,20,40", true));
+            Marshal.PtrToStringUni(CreateProject.CreateGeometry.ConvertToRevitByGeometry(gac, dir, "10,11,20,30,40", true));
             var xml = new XmlDocument();
             xml.Load(gac);
             xml.SelectSingleNode("//FamilyXmlDir/@dir").Value = dir;
@@ -111,6 +113,10 @@ namespace InterOpVALMEVIO.Tests
             }
             Assert.Equal(new[] { "10.dwg", "11.dwg", "20.dwg", "40.dwg" }, All<ImportInstance>(doc).Select(i => i.Name).OrderBy(n => n));
             Assert.Empty(All<Wall>(doc));
+            // The point family comes in as a DirectShape of its own, recorded against its id.
+            DirectShape column = All<DirectShape>(doc).Single();
+            Assert.Equal((int)BuiltInCategory.OST_GenericModel, column.Category.Id.IntegerValue);
+            Assert.Contains(Tuple.Create(column.Id, 30L), CreateProject.DataHelper.GetInstance().ConvertId);
         }
 
         class Converter : IConvertInterface

@@ -218,6 +218,25 @@ namespace Autodesk.Revit.DB
         }
         internal string Path;
         internal DWGImportOptions Options;
+        // The converter stand-in writes the element itself as the .dwg file: the "x,y,z" points it lists, in
+        // millimetres, are the vertices of one mesh.
+        public override GeometryElement get_Geometry(Options o)
+        {
+            var mesh = new Mesh();
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(System.IO.File.ReadAllText(Path), @"(-?[\d.]+),(-?[\d.]+),(-?[\d.]+)"))
+                mesh.Vertices.Add(new XYZ(double.Parse(m.Groups[1].Value), double.Parse(m.Groups[2].Value), double.Parse(m.Groups[3].Value)) / 304.8 + (Options.RefPoint ?? XYZ.Zero));
+            var g = new GeometryElement();
+            g.Items.Add(mesh);
+            return g;
+        }
+    }
+
+    public partial class DirectShape : Element
+    {
+        internal List<GeometryObject> Shape = new List<GeometryObject>();
+        public static DirectShape CreateElement(Document doc, ElementId categoryId) { return doc.Add(new DirectShape { Category = Category.GetCategory(doc, categoryId) }); }
+        public void SetShape(IList<GeometryObject> shape) { Shape = shape.ToList(); }
+        public override GeometryElement get_Geometry(Options o) { var g = new GeometryElement(); g.Items.AddRange(Shape); return g; }
     }
 
     public partial class Opening : Element
