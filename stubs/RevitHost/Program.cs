@@ -1,5 +1,6 @@
 // Stands in for Revit, the host program: makes the application and a new empty document, then runs
-// commands of InterOpVALMEVIO.dll on it as a ribbon button does. It does not call InterOpApp.OnStartup (WPF).
+// commands of InterOpVALMEVIO.dll on it as a ribbon button does, and serves their windows until they are closed.
+// It does not call InterOpApp.OnStartup (WPF).
 using System;
 using System.IO;
 using System.Linq;
@@ -71,6 +72,13 @@ static class Program
                 foreach (FamilyParameter p in fm.Parameters)
                     Console.WriteLine("  " + p.Definition.Name + " = " + (ft.HasValue(p) ? Value(ft, p) : "(none)"));
             }
+        }
+        // As Revit does, the host goes on serving the add-in's windows (the import's progress window and its
+        // report) while one of them is visible, and ends when they are closed.
+        while (System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Any(f => f.Visible))
+        {
+            System.Windows.Forms.Application.DoEvents();
+            System.Threading.Thread.Sleep(50);
         }
         return 0;
     }
