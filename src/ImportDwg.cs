@@ -536,8 +536,7 @@ namespace InterOpVALMEVIO
         {
             DirectShape directShape = DirectShape.CreateElement(rvtDoc, new ElementId(BuiltInCategory.OST_GenericModel));
             directShape.SetShape(geoList);
-            ElementId neleId = directShape.Id;
-            return neleId;
+            return directShape.Id;
         }
 
         /// <summary>

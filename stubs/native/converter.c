@@ -53,9 +53,11 @@ const uint16_t *ConvertToRevit(const uint16_t *sPath, int bInitVALMEVIO)
         n += r;
     } while (r > 0);
     text[n] = 0;
-    xmlDocPtr doc = ferror(f) ? NULL : xmlReadMemory(text, n, NULL, NULL, XML_PARSE_NOERROR | XML_PARSE_NOWARNING);
-    answer(ferror(f) ? "OpenBmkFileFailed" : text);
+    int failed = ferror(f);
     fclose(f);
+    /* Text that is no XML is handed back as it is. */
+    xmlDocPtr doc = failed ? NULL : xmlReadMemory(text, n, NULL, NULL, XML_PARSE_NOERROR | XML_PARSE_NOWARNING);
+    if (!doc) answer(failed ? "OpenBmkFileFailed" : text);
     free(text);
     if (doc) {
         xmlNodePtr root = xmlDocGetRootElement(doc), e;
