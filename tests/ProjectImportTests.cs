@@ -20,6 +20,11 @@ namespace InterOpVALMEVIO.Tests
         static readonly string Data = Path.Combine(Path.GetDirectoryName(typeof(ProjectImportTests).Assembly.Location), "data");
         readonly Application app = new Application();
 
+        static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        }
+
         static T[] All<T>(Document doc) where T : Element
         {
             return new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToArray();
@@ -37,7 +42,7 @@ namespace InterOpVALMEVIO.Tests
         public void ProjectXmlBuildsLevelsGridWallsFloorDoorAndColumn()
         {
             Document doc = app.NewProjectDocument("");
-            string outDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string outDir = NewFolder();
             string message;
             Assert.Equal(Result.Succeeded, Run(doc, Path.Combine(Data, "projectimport.gac"), outDir, out message));
 
@@ -63,7 +68,7 @@ namespace InterOpVALMEVIO.Tests
         // (geometry) pass; its families are in a copy of projectfamilies.
         static string FileWithDoorWithoutHost()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string dir = NewFolder();
             var xml = new XmlDocument();
             xml.Load(Path.Combine(Data, "projectimport.gac"));
             xml.SelectSingleNode("//Door/@hostId").Value = "99";
@@ -94,7 +99,7 @@ namespace InterOpVALMEVIO.Tests
         public void GeometryOnlyImportsBodiesAsImportInstancesAndPointFamiliesAsDirectShapes()
         {
             // The converter stand-in exports the bodies of the given ids as <id>.dwg into the folder.
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string dir = NewFolder();
             string gac = Path.Combine(Data, "projectimport.gac");
             Marshal.PtrToStringUni(CreateProject.CreateGeometry.ConvertToRevitByGeometry(gac, dir, "10,11,20,30,40", true));
             var xml = new XmlDocument();
