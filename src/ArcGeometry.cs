@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using Revit = Autodesk.Revit.DB;
 using Autodesk.Revit.DB;//20150918
 using Autodesk.Revit.DB.Architecture;//20150918
@@ -37,10 +38,10 @@ namespace InterOpVALMEVIO
             string sEndAngle = curveNode.Attributes["endAngle"].Value;
             string sCenter = curveNode.Attributes["center"].Value;
             string sRadius = curveNode.Attributes["radius"].Value;
-            dStartAngle = Double.Parse(sStartAngle);
-            dEndAngle = Double.Parse(sEndAngle);
+            dStartAngle = Double.Parse(sStartAngle, CultureInfo.InvariantCulture);
+            dEndAngle = Double.Parse(sEndAngle, CultureInfo.InvariantCulture);
             centerPt = Utility.mmToFeet(Utility.String2Point(sCenter));
-            dRadius = Utility.mmToFeet(Double.Parse(sRadius));
+            dRadius = Utility.mmToFeet(Double.Parse(sRadius, CultureInfo.InvariantCulture));
             // Angles are swapped so that dStartAngle <= dEndAngle.
             if (dStartAngle > dEndAngle)
             {
