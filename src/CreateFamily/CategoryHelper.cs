@@ -232,11 +232,11 @@ namespace InterOpVALMEVIO.CreateFamily
             if (BuiltInCategory.OST_GenericModel == VALMEVIOCategory)
             {
                 BuiltInCategory revitCategory = (BuiltInCategory)rvtDoc.OwnerFamily.FamilyCategory.Id.IntegerValue;
-                // A family whose category is not Generic Model counts as matching here. Only
+                // A family whose category is not Generic Model does not match here. Only
                 // Generic Model families go on to the point or line test.
                 if (BuiltInCategory.OST_GenericModel != revitCategory)
                 {
-                    return true;
+                    return false;
                 }
 
                 // 需要继续判断是否为同一个类别
