@@ -95,7 +95,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 BuiltInParameter.BLEND_ENDOFFSET_PARAM);
             // 材质
             SetAssociateParameter(ele, xmlNode.Attributes["materialParam"],
-                BuiltInParameter.DPART_MATERIAL_ID_PARAM);
+                BuiltInParameter.MATERIAL_ID_PARAM);
         }
 
 
@@ -121,8 +121,8 @@ namespace InterOpVALMEVIO.CreateFamily
                 if (nIndex % 2 != 0) bSolid = false;
 
                 Blend revitBlend = ConvertOneBlend(blendNode, nIndex, bSolid);
-                // ConvertOneBlend can return null. A null is still appended here, and the
-                // null-guarded calls just below do not run for it.
+                // ConvertOneBlend can return null. Such a blend is skipped and not appended.
+                if (null == revitBlend) continue;
                 ceOneLoopBlends.Append(revitBlend);
                 if (bSolid)
                 {
@@ -523,18 +523,20 @@ namespace InterOpVALMEVIO.CreateFamily
                 }
                 else if (null != arc)
                 {
-                    // This assumes lsCurveGeometry lines up one to one with arrProfile. A split
-                    // full ellipse breaks that alignment.
-                    ArcGeometry arcGeometry = lsCurveGeometry[i] as ArcGeometry;
-                    // The stored arc points are shifted by the gap between the Revit arc start and
-                    // the source start, so any top-profile offset is kept.
-                    XYZ ptMove = arc.GetEndPoint(0) - arcGeometry.startPt;
+                    // The arc is rebuilt from its own end points and midpoint, so it does not
+                    // depend on the order of lsCurveGeometry.
+                    XYZ ptMid = arc.Evaluate(0.5, true);
 
-                    caTemp.Append(Arc.Create(arcGeometry.endPt + ptMove, arcGeometry.startPt + ptMove, arcGeometry.midPt + ptMove));
+                    caTemp.Append(Arc.Create(arc.GetEndPoint(1), arc.GetEndPoint(0), ptMid));
                 }
                 else if (null != ellipse)
                 {
-                    caTemp.Append(ellipse);
+                    caTemp.Append(Utility.CreateEllipse(ellipse.Center, ellipse.RadiusX, ellipse.RadiusY, ellipse.XDirection, ellipse.YDirection.Negate(),
+                        2 * Math.PI - ellipse.GetEndParameter(1), 2 * Math.PI - ellipse.GetEndParameter(0)));
+                }
+                else
+                {
+                    caTemp.Append(Utility.CreateReversed(curve));
                 }
             }
 
