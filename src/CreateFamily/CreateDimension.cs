@@ -186,10 +186,10 @@ namespace InterOpVALMEVIO.CreateFamily
 				FindMatchingDimension(dimensionsNode, ref dictExistDimension);
 
 				// The dimension that drives this built-in parameter is marked as existing with an
-				// invalid id, so it is never created. Dictionary.Add throws if
-				// FindMatchingDimension already added the same id.
+				// invalid id, so it is never created. An id that FindMatchingDimension already
+				// added keeps its entry.
 				long figure1214Id = GetDimensionByParamName(dimensionsNode, "WallThicknessBuiltInParameter");
-				if (figure1214Id > 0)
+				if (figure1214Id > 0 && !dictExistDimension.ContainsKey(figure1214Id))
 				{
 					dictExistDimension.Add(figure1214Id, ElementId.InvalidElementId);
 				}
@@ -355,7 +355,7 @@ namespace InterOpVALMEVIO.CreateFamily
 			// ColumnHeight
 			long figure1214Id = GetDimensionByParamName(dimensionsNode, "ColumnHeightBuiltInParameter");
 
-			if (figure1214Id > 0)
+			if (figure1214Id > 0 && !dictExistDimension.ContainsKey(figure1214Id))
 			{
 				dictExistDimension.Add(figure1214Id, ElementId.InvalidElementId);
 			}
@@ -463,7 +463,8 @@ namespace InterOpVALMEVIO.CreateFamily
 					{
 						string sDimId = child.Attributes["id"].Value;
 						long lDimId = Int64.Parse(sDimId);
-						dictExistDimension.Add(lDimId, ElementId.InvalidElementId);
+						if (!dictExistDimension.ContainsKey(lDimId))
+							dictExistDimension.Add(lDimId, ElementId.InvalidElementId);
 					}
 				}
 			}
@@ -728,7 +729,15 @@ namespace InterOpVALMEVIO.CreateFamily
 				if (dictExistDimension.ContainsKey(lDimId) || DataHelper.GetInstance().DimId.ContainsKey(lDimId))
 					continue;
 
-				ConvertOneDimension(child);
+				try
+				{
+					ConvertOneDimension(child);
+				}
+				catch (Exception ex)
+				{
+					string strError = string.Format(VALMEVIO_TR("Error: 标注'{0}'转换出错，出错信息为{1}。"), sIdVal, ex.Message);
+					Utility.WriteToLog(strError);
+				}
 			}
 		}
 
@@ -850,7 +859,17 @@ namespace InterOpVALMEVIO.CreateFamily
 				if (!bConvertInSketch)
 					continue;
 
-				if(ConvertOneDimension(child))
+				bool bConverted = false;
+				try
+				{
+					bConverted = ConvertOneDimension(child);
+				}
+				catch (Exception ex)
+				{
+					string strError = string.Format(VALMEVIO_TR("Error: 标注'{0}'转换出错，出错信息为{1}。"), sIdVal, ex.Message);
+					Utility.WriteToLog(strError);
+				}
+				if(bConverted)
 				{
 					// A dimension that fails is left out of the dictionary, so the general pass
 					// after this one tries it again.
@@ -985,12 +1004,12 @@ namespace InterOpVALMEVIO.CreateFamily
 			}
 
 			//Move Form
-			if (sRep == "top" || sRep == "bottom")
+			if ((sRep == "top" || sRep == "bottom") && m_rvtDoc.GetElement(movedId) is Extrusion)
 			{
 				Extrusion extrusion = m_rvtDoc.GetElement(movedId) as Extrusion;
 
-				// The cast assumes that a top/bottom sRep always comes from an extrusion here. A
-				// blend face would make this null.
+				// Only a moved extrusion has its offsets changed here. Any other moved element
+				// is moved whole below.
 				if (sRep == "top")
 					extrusion.EndOffset -= dMoveDis;
 				else
