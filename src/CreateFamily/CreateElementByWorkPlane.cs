@@ -170,7 +170,7 @@ namespace InterOpVALMEVIO.CreateFamily
             XYZ endPt = null;
 
             // Only the X of the reference planes' origins is used later; if several planes carry
-            // the same DATUM_TEXT value, the last one found wins.
+            // the same plane-type value, the last one found wins.
             IList<Element> referencePlanes = Utility.FindElement(m_rvtDoc, typeof(ReferencePlane));
             foreach (Element e in referencePlanes)
             {
@@ -189,9 +189,9 @@ namespace InterOpVALMEVIO.CreateFamily
                     {
                         continue;
                     }
-                    // 32 and 33 are the integer values this code expects on the left and right
-                    // reference planes' DATUM_TEXT.
-                    if ((Int32)BuiltInParameter.DATUM_TEXT == (Int32)definition.BuiltInParameter)
+                    // 32 and 33 are the plane-type (ELEM_REFERENCE_NAME) values of the left and right
+                    // reference planes, as CreateReferencePlane.MoveBeamReferencePlane reads them.
+                    if ((Int32)BuiltInParameter.ELEM_REFERENCE_NAME == (Int32)definition.BuiltInParameter)
                     {
                         if (32 == p.AsInteger())
                         { 
@@ -248,7 +248,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     {
                         continue;
                     }
-                    if ((Int32)BuiltInParameter.DATUM_TEXT == (Int32)definition.BuiltInParameter)
+                    if ((Int32)BuiltInParameter.ELEM_REFERENCE_NAME == (Int32)definition.BuiltInParameter)
                     {
                         if (32 == p.AsInteger())
                         { 
