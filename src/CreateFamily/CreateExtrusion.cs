@@ -31,7 +31,7 @@ namespace InterOpVALMEVIO.CreateFamily
         public override bool Create(XmlNode extrusionNode)
         {
             // Attributes without a null check throw when absent, and the exception is caught
-            // below. Such a failure still returns true.
+            // below. Such a failure returns false.
             try
             {
                 string startOffset = extrusionNode.Attributes["startOffset"].Value;
@@ -137,6 +137,7 @@ namespace InterOpVALMEVIO.CreateFamily
             catch ( System.Exception ex )
             {
                 Utility.ShowError(ex);
+                return false;
             }
             return true;
         }
