@@ -66,8 +66,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     // Start is the X of the plane's origin, and it is used directly as an offset
                     // in millimetres.
                     double start = refPlane.GetPlane().Origin.X;
-                    // end - start is therefore -thickness, never positive for a non-negative
-                    // thickness.
+                    // end - start is therefore -thickness: the floor hangs below its sketch plane.
                     double end = start - System.Double.Parse(thickness);
 
                     List<CurveGeometry> curveGeometryList = new List<CurveGeometry>();
@@ -97,12 +96,10 @@ namespace InterOpVALMEVIO.CreateFamily
                     {
                         isSolid = bool.Parse(nodeIsSolide.Value);
                     }
-                    // Because end - start is -thickness, this condition is always true for
-                    // non-negative thicknesses. For example, a thickness of 200 gives -200 + 1 =
-                    // -199.
-                    if (end - start <= 2)
+                    // A thickness of 2 or less is deepened by one, downward.
+                    if (start - end <= 2)
                     {
-                        end += 1;
+                        end -= 1;
                     }
                     //创建拉伸体
                     Extrusion extrusion = m_rvtDoc.FamilyCreate.NewExtrusion(isSolid, arrProfile, refPlane, Utility.mmToFeet(end - start));

@@ -11,6 +11,7 @@ namespace Autodesk.Revit.DB
         internal List<double> Widths = new List<double>();
         public int LayerCount { get { return Widths.Count; } }
         public double GetWidth() { return Widths.Sum(); }
+        public double GetLayerWidth(int i) { return Widths[i]; }
         public void SetLayerWidth(int i, double w) { Widths[i] = w; }
     }
 
