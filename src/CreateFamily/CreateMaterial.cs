@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using InterOpVALMEVIO.CreateFamily;
 using Autodesk.Revit.DB;
 using System.Xml;
@@ -161,8 +162,8 @@ namespace InterOpVALMEVIO.CreateFamily
                 Autodesk.Revit.DB.Color color = new Autodesk.Revit.DB.Color(R, G, B);
                 mat.Color = color;
                 // XML value is opacity-like: 0.8 becomes host transparency 20.
-                mat.Transparency = 100 - (int)(double.Parse(transparencyStr) * 100);
-                mat.Shininess = (int)double.Parse(shininessStr);
+                mat.Transparency = 100 - (int)(double.Parse(transparencyStr, CultureInfo.InvariantCulture) * 100);
+                mat.Shininess = (int)double.Parse(shininessStr, CultureInfo.InvariantCulture);
 
                 // Recorded only after the material is fully set up; a duplicate XML id makes Add
                 // throw.
@@ -171,7 +172,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 // Appearance conversion runs only on host versions reported as 20182 or later.
                 if (Utility.GetRevitVerion(m_rvtApp) >= 20182)
                 {
-                    ConvertOneMaterialAppearance(mat, nameStr, color, double.Parse(transparencyStr), texureFileStr);
+                    ConvertOneMaterialAppearance(mat, nameStr, color, double.Parse(transparencyStr, CultureInfo.InvariantCulture), texureFileStr);
                 }
 
 
