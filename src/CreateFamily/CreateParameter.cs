@@ -96,11 +96,11 @@ namespace InterOpVALMEVIO.CreateFamily
                             true);
                     }
 
-                    // Formulas are set only while the first type node is processed. A Revit
+                    // Formulas are set from the matching type node, whatever its position. A Revit
                     // formula belongs to the family parameter, not to one type, so one pass covers
                     // every type created later. Setting formulas after that type's values were
                     // assigned keeps those values from being overwritten by a plain Set.
-                    if (familyTypesNode.FirstChild == nodeFamilyType)
+                    if (null != newFamilyType)
                     {
                         // 设置表达式信息
                         foreach (XmlNode parameterNode in nodeFamilyType.ChildNodes)
@@ -835,12 +835,12 @@ namespace InterOpVALMEVIO.CreateFamily
                     continue;
                 }
                 CompoundStructure compoundStructure = wall.WallType.GetCompoundStructure();
-                // Every layer of the first wall's type is set to the same width. A wall type with
-                // several layers therefore ends up with a total thickness of width times the layer
-                // count.
+                // The layers of the first wall's type are scaled in proportion, so their total is
+                // the width.
+                double totalWidth = compoundStructure.GetWidth();
                 for (int i = 0; i < compoundStructure.LayerCount; i++)
                 {
-                    compoundStructure.SetLayerWidth(i, dWallWidth);
+                    compoundStructure.SetLayerWidth(i, compoundStructure.GetLayerWidth(i) * dWallWidth / totalWidth);
                 }
 
                 wall.WallType.SetCompoundStructure(compoundStructure);
