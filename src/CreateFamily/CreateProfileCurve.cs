@@ -21,6 +21,7 @@ namespace InterOpVALMEVIO.CreateFamily
             // or open arc then starts at the dropped line's start, so the profile stays connected.
             bool isDashed = false;
             XYZ preEndPt = new XYZ(0, 0, 0);
+            int iFirstGeometry = lsCurveGeometry.Count;
             while (curveNode != null)
             {
                 string name = curveNode.Name;
@@ -91,10 +92,12 @@ namespace InterOpVALMEVIO.CreateFamily
                     curveArray.Append(curve);
 
                     lsCurveGeometry.Add(ellipseGeometry);
+                    isDashed = false;
                 }
                 else if (name == "Nurbs")
                 {
                     NurbsGeometry nurbsCurve = new NurbsGeometry(curveNode);
+                    isDashed = false;
 
                     if (nurbsCurve.Degree < 3)
                     {
@@ -125,6 +128,14 @@ namespace InterOpVALMEVIO.CreateFamily
 
                 }
                 curveNode = curveNode.NextSibling;
+            }
+            // A short line at the end of the profile has no later curve to take its gap, so the
+            // first line of this profile is stretched back to its start instead.
+            LineGeometry firstLine = lsCurveGeometry.Count > iFirstGeometry ? lsCurveGeometry[iFirstGeometry] as LineGeometry : null;
+            if (isDashed && firstLine != null && curveArray.Size > 0 && curveArray[0] is Line)
+            {
+                firstLine.startPt = preEndPt;
+                curveArray[0] = Line.CreateBound(firstLine.startPt, firstLine.endPt);
             }
             return true;
         }
