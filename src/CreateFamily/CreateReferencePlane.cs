@@ -95,10 +95,10 @@ namespace InterOpVALMEVIO.CreateFamily
                             if (!normal.IsAlmostEqualTo(rp.Normal) && !normal.IsAlmostEqualTo(rp.Normal.Negate()))
                                 continue;
 
-                            // The absolute components are used so the step always runs along the
-                            // positive axis, whatever sign the recorded normal had. With normal
+                            // The step runs opposite the recorded normal by the offset recorded
+                            // along it, the same move the built-in plane needed. With normal
                             // (0,-1,0) and distance 2.5 the plane moves by (0,2.5,0).
-                            XYZ moveDir = new XYZ(Math.Abs(normal.X), Math.Abs(normal.Y), Math.Abs(normal.Z));
+                            XYZ moveDir = normal.Negate();
                             moveDir = moveDir.Multiply(pair.Value);
                             ElementTransformUtils.MoveElement(m_rvtDoc, id, moveDir);
 
@@ -124,6 +124,7 @@ namespace InterOpVALMEVIO.CreateFamily
             catch(Exception ex)
             {
                 Utility.ShowError(ex);
+                return false;
             }
             finally
             {
@@ -890,10 +891,10 @@ namespace InterOpVALMEVIO.CreateFamily
                     if (32 == param.AsInteger())
                     {
                         XYZ point = Utility.mmToFeet(-XYZ.BasisX * (width / 2.0));
-                        // The absolute distance is used and the direction is fixed by the side, so
-                        // the plane always moves outward from the centre, never inward.
-                        double dist = Math.Abs(Utility.Distance(Utility.GetPlane(rp), point));
-                        movePlane1 = -XYZ.BasisX * dist;
+                        // The signed X offset to the target is used, so the plane moves outward
+                        // or inward as needed.
+                        double dist = point.X - Utility.GetPlane(rp).Origin.X;
+                        movePlane1 = XYZ.BasisX * dist;
 
                         ElementTransformUtils.MoveElement(m_rvtDoc, rp.Id, movePlane1);
                         break;
@@ -901,7 +902,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     else if (33 == param.AsInteger())
                     {
                         XYZ point = Utility.mmToFeet(XYZ.BasisX * (width / 2.0));
-                        double dist = Math.Abs(Utility.Distance(Utility.GetPlane(rp), point));
+                        double dist = point.X - Utility.GetPlane(rp).Origin.X;
                         movePlane2 = XYZ.BasisX * dist;
 
                         ElementTransformUtils.MoveElement(m_rvtDoc, rp.Id, movePlane2);
@@ -1039,7 +1040,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     // XYZ keys compare by reference, so two nodes with equal normals can still add
                     // separate entries. The Create loop then uses whichever comes first.
                     if (!(dictRefPlaneDistance.ContainsKey(normal)))
-                        dictRefPlaneDistance.Add(normal, spacing);
+                        dictRefPlaneDistance.Add(normal, spacing * normal.DotProduct(refPlane.Normal));
 
                     if (MEPTemplateType.MEPTransitionComponent == DataHelper.GetInstance().FamilyContentPartType)
                     {
