@@ -116,7 +116,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 CreateMaterial.SetMaterialId(slopedExtrusionNode, rvtSlopedExtru);
 
                 // Registered after material setup; a duplicate id throws from Dictionary.Add into
-                // the catch, which still returns true.
+                // the catch, which returns false.
                 DataHelper.GetInstance().GenericFormId.Add(long.Parse(id), rvtSlopedExtru.Id);
 
                 CreateProfileCurve.GetSketchCurveMap(m_rvtDoc, rvtSlopedExtru.Sketch.Profile.GetEnumerator(), lsCurveGeometry);
@@ -124,6 +124,7 @@ namespace InterOpVALMEVIO.CreateFamily
             catch (Exception exp)
             {
                 Utility.ShowError(exp);
+                return false;
             }
             return true;
         }
