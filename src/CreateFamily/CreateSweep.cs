@@ -385,12 +385,16 @@ namespace InterOpVALMEVIO.CreateFamily
                         if (XYZxVec.Negate().IsAlmostEqualTo(XYZProfilexVec) == true)
                         {
                             ellipse.centerPt = new XYZ(ellipse.centerPt.X * -1, ellipse.centerPt.Y, ellipse.centerPt.Z);
+                            ellipse.xDirection = new XYZ(ellipse.xDirection.X * -1, ellipse.xDirection.Y, ellipse.xDirection.Z);
+                            ellipse.yDirection = new XYZ(ellipse.yDirection.X * -1, ellipse.yDirection.Y, ellipse.yDirection.Z);
                         }
                         if (XYZyVec.Negate().IsAlmostEqualTo(XYZProfileyVec) == true)
                         {
                             ellipse.centerPt = new XYZ(ellipse.centerPt.X, ellipse.centerPt.Y * -1, ellipse.centerPt.Z);
+                            ellipse.xDirection = new XYZ(ellipse.xDirection.X, ellipse.xDirection.Y * -1, ellipse.xDirection.Z);
+                            ellipse.yDirection = new XYZ(ellipse.yDirection.X, ellipse.yDirection.Y * -1, ellipse.yDirection.Z);
                         }
-                        // Only the ellipse center is mirrored. The axes and angle range are reused
+                        // The ellipse center and axes are mirrored. The angle range is reused
                         // unchanged.
                         Curve newEllipse = Utility.CreateEllipse(ellipse.centerPt, ellipse.dRadiusX, ellipse.dRadiusY, ellipse.xDirection,
                             ellipse.yDirection, ellipse.dStartAngle, ellipse.dEndAngle);
