@@ -240,7 +240,8 @@ namespace InterOpVALMEVIO.CreateFamily
                 long id = m_lsElement[i].WorkPlaneId;
                 for (int j = 0; j < m_lsNotRelyElement.Count; j++)
                 {
-                    if (m_lsNotRelyElement[j].Id == id || m_lsElement[i].PathRefId.Contains(m_lsNotRelyElement[j].Id) || ContainsCombinationMember(m_lsElement[i], m_lsRelyElement, m_lsNotRelyElement))
+                    if ((m_lsNotRelyElement[j].Id == id || m_lsElement[i].PathRefId.Contains(m_lsNotRelyElement[j].Id) || ContainsCombinationMember(m_lsElement[i], m_lsRelyElement, m_lsNotRelyElement))
+                        && DependenciesPlaced(m_lsElement[i]))
                     {
                         m_lsRelyElement.Add(m_lsElement[i]);
                         m_lsElement.RemoveAt(i);
@@ -264,7 +265,8 @@ namespace InterOpVALMEVIO.CreateFamily
                     {
                         // The combination check ignores k, so when it is true the element moves on
                         // the first k, provided the rely list is not empty.
-                        if (m_lsRelyElement[k].Id == id || m_lsElement[j].PathRefId.Contains(m_lsRelyElement[k].Id) || ContainsCombinationMember(m_lsElement[j], m_lsRelyElement, m_lsNotRelyElement))
+                        if ((m_lsRelyElement[k].Id == id || m_lsElement[j].PathRefId.Contains(m_lsRelyElement[k].Id) || ContainsCombinationMember(m_lsElement[j], m_lsRelyElement, m_lsNotRelyElement))
+                            && DependenciesPlaced(m_lsElement[j]))
                         {
                             m_lsRelyElement.Add(m_lsElement[j]);
                             m_lsElement.RemoveAt(j);
@@ -348,6 +350,18 @@ namespace InterOpVALMEVIO.CreateFamily
             return false;
         }
         
+        /// <summary>
+        /// True when none of the element's host, path references or combination members is an
+        /// element still waiting to be placed. Path references may also name curves of other
+        /// forms, which are not in the list.
+        /// </summary>
+        private bool DependenciesPlaced(VALMEVIOElementOnWorkPlane element)
+        {
+            return !m_lsElement.Any(e => e != element
+                && ((element.WorkPlaneType == WorkPlaneType.GeneralElement && e.Id == element.WorkPlaneId)
+                    || element.PathRefId.Contains(e.Id) || element.CombinationMemId.Contains(e.Id)));
+        }
+
         /// <summary>
         /// Holds the sorted order only after SortElements; before that it is the raw read order.
         /// </summary>
