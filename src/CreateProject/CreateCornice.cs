@@ -119,6 +119,7 @@ namespace InterOpVALMEVIO.CreateProject
                 transaction.Start();
                 foreach (XmlNode beamNode in ddNode.SelectNodes("Cornice"))
                 {
+                    id = null;
                     if (m_ProgressForm != null)
                     {
                         m_ProgressForm.IncrementCategory();
@@ -147,8 +148,8 @@ namespace InterOpVALMEVIO.CreateProject
                     }
 
                     // id is stored before the call so that the catch block can report which node
-                    // failed. If the exception comes before the first id is read, id is null and
-                    // long.Parse in the catch throws.
+                    // failed. It is reset for each node, so an exception before it is read leaves
+                    // id null and no node id is reported.
                     id = beamNode.Attributes["id"].Value;
                     ElementId csElementId;
                     if (!CreateOneCornice(familySymbol, beamNode, out csElementId))
@@ -165,7 +166,8 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 // The source node id is carried on the exception so that ShowError can show it.
                 ex.Source = id;
-                DataHelper.AddConvertFailedObject(long.Parse(id));
+                if (id != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(id));
                 Utility.ShowError(ex);
             }
             finally
