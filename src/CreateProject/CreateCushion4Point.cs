@@ -100,7 +100,7 @@ namespace InterOpVALMEVIO.CreateProject
                 transaction = new Transaction(m_rvtDoc, "Convert_Create_Cushion");
                 transaction.Start();
                 // Success is recorded in CreateOneCushionInstance, not here, so the id it saves is
-                // the instance as it was first created.
+                // the final instance, the mirrored one when mirroring replaced the original.
                 foreach (XmlNode cushionNode in pNode.SelectNodes("cushion"))
                 {
                     if (m_ProgressForm != null)
@@ -142,7 +142,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception ex)
             {
                 ex.Source = id;
-                DataHelper.AddConvertFailedObject(long.Parse(id));
+                if (id != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(id));
                 Utility.ShowError(ex);
             }
             finally
@@ -186,8 +187,7 @@ namespace InterOpVALMEVIO.CreateProject
             if (endOffSetAtt != null) dEndOffSet = double.Parse(endOffSetAtt.Value);
 
             Level lev = CreateLevel.GetLevel(m_rvtDoc, pointFamilyNode);
-            // The subtraction is skipped when lev is null, but SetHeight still reads lev.Id and
-            // throws in that case.
+            // The subtraction and the height are skipped when lev is null.
             if (lev != null)
             {
                 pt = new XYZ(pt.X, pt.Y, pt.Z - Utility.FeetTomm(lev.ProjectElevation));
@@ -203,10 +203,8 @@ namespace InterOpVALMEVIO.CreateProject
             }
             m_rvtDoc.Regenerate();
 
-            SetHeight(pointFamilyNode, ssesInstance, lev.Id, dStartOffSet, dEndOffSet);
-
-            // 保存信息
-            DataHelper.AddConvertSucceededObject(ssesInstance.Id, long.Parse(pointFamilyNode.Attributes["id"].Value));
+            if (lev != null)
+                SetHeight(pointFamilyNode, ssesInstance, lev.Id, dStartOffSet, dEndOffSet);
 
             if (mirrorAtt != null && bool.Parse(mirrorAtt.Value))//需要镜像
             {
@@ -224,6 +222,9 @@ namespace InterOpVALMEVIO.CreateProject
                     }
                 }
             }
+            // 保存信息
+            DataHelper.AddConvertSucceededObject(ssesInstance.Id, long.Parse(pointFamilyNode.Attributes["id"].Value));
+
             // Rotation and parameters are applied to the mirrored instance when one replaced the
             // original.
             Utility.RotateElement(m_rvtDoc, ssesInstance.Id, pointFamilyNode);
