@@ -118,7 +118,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception ex)
             {
                 ex.Source = id;
-                DataHelper.AddConvertFailedObject(long.Parse(id));
+                if (id != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(id));
                 Utility.ShowError(ex);
             }
             finally
