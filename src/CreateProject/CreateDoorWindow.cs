@@ -236,9 +236,9 @@ namespace InterOpVALMEVIO.CreateProject
 
             if (mirrorAtt != null && bool.Parse(mirrorAtt.Value))
             {
-                // A mirror flag is handled by calling rotate() on the instance instead of using a
+                // A mirror flag is handled by calling flipHand() on the instance instead of using a
                 // mirror plane.
-                doorInstance.rotate();
+                doorInstance.flipHand();
             }
 
             doorOrWindowId = doorInstance.Id;

@@ -60,6 +60,7 @@ namespace Autodesk.Revit.DB
         public override Category Category { get { return Symbol?.Category; } set { } }
         public Element Host { get; internal set; }
         public Reference HostFace { get; internal set; }
+        public void flipHand() { Basis = new Transform { BasisX = Basis.BasisX.Negate(), BasisY = Basis.BasisY, BasisZ = Basis.BasisZ }; }
         public void rotate() { Apply(Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI, ((LocationPoint)Location).Point)); }
         public Transform GetTransform()
         {
