@@ -255,11 +255,12 @@ namespace InterOpVALMEVIO.CreateProject
                     floorType = floorTypeTemplate.Duplicate(pair.Key) as Autodesk.Revit.DB.FloorType;
                 }
                 CompoundStructure structure = floorType.GetCompoundStructure();
-                // Every layer gets the full thickness, so a template with several layers ends up
-                // thicker than the source value; for example, 2 layers at 120 mm give 240 mm.
+                // Each layer is scaled in proportion, so the total equals the source thickness;
+                // for example, 2 equal layers at 120 mm total give 60 mm each.
+                double totalWidth = structure.GetWidth();
                 for (int i = 0; i < structure.LayerCount; ++i)
                 {
-                    structure.SetLayerWidth(i, Utility.mmToFeet(pair.Value));
+                    structure.SetLayerWidth(i, structure.GetLayerWidth(i) * Utility.mmToFeet(pair.Value) / totalWidth);
                 }
                 floorType.SetCompoundStructure(structure);
 
