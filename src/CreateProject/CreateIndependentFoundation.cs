@@ -191,9 +191,9 @@ namespace InterOpVALMEVIO.CreateProject
             // Regenerate first so the new instance's parameters are ready before the height is
             // set.
             m_rvtDoc.Regenerate();
-            // level is dereferenced here, so a node whose levelId is unknown throws and ends the
-            // whole category loop.
-            SetHeight(pointFamilyNode, instance, level.Id, dStartOffSetValue, dEndOffSetValue);
+            // The height and base level are only set when the level is known.
+            if (level != null)
+                SetHeight(pointFamilyNode, instance, level.Id, dStartOffSetValue, dEndOffSetValue);
             DataHelper.AddConvertSucceededObject(instance.Id, long.Parse(strElemID));
             if (attrMirror != null && bool.Parse(attrMirror.Value))
             {
@@ -203,7 +203,7 @@ namespace InterOpVALMEVIO.CreateProject
                 ElementId newElementId = Utility.MirrorElement(m_rvtDoc, instance.Id, mirrorPlane);
                 if (newElementId != ElementId.InvalidElementId)
                 {
-                    using (Transaction subTx = new Transaction(m_rvtDoc, "Remove old Family Instance"))
+                    using (SubTransaction subTx = new SubTransaction(m_rvtDoc))
                     {
                         subTx.Start();
                         m_rvtDoc.Delete(instance.Id);
