@@ -136,9 +136,10 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = failedId;
-                // If the exception happens before any id is read, failedId is null and long.Parse
-                // throws inside this catch block.
-                DataHelper.AddConvertFailedObject(long.Parse(failedId));
+                // If the exception happens before any id is read, failedId is null and no failed
+                // object is recorded.
+                if (failedId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(failedId));
                 Utility.ShowError(e);
             }
             finally
@@ -221,7 +222,7 @@ namespace InterOpVALMEVIO.CreateProject
                             // Mirroring leaves a copy, so the original is deleted and the
                             // reference is switched to the mirrored instance, otherwise there
                             // would be two caps.
-                            using (Transaction trans = new Transaction(m_rvtDoc, "Remove old Family Instance"))
+                            using (SubTransaction trans = new SubTransaction(m_rvtDoc))
                             {
                                 trans.Start();
                                 m_rvtDoc.Delete(instance.Id);  // 删除镜像前的族实例
@@ -232,7 +233,7 @@ namespace InterOpVALMEVIO.CreateProject
                     }
                     if (instance != null)
                     {
-                       using (Transaction trans1 = new Transaction(m_rvtDoc, "Rotate Generic Family"))
+                       using (SubTransaction trans1 = new SubTransaction(m_rvtDoc))
                        {
                            trans1.Start();
                            // Rotation is applied after mirroring so it acts on the instance that
@@ -254,7 +255,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = failedId;
-                DataHelper.AddConvertFailedObject(long.Parse(failedId));
+                if (failedId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(failedId));
                 Utility.ShowError(e);
             }
 
