@@ -122,9 +122,10 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = failedId;
-                // If the failure happens before any id is read, failedId is null and long.Parse
-                // throws here.
-                DataHelper.AddConvertFailedObject(long.Parse(failedId));
+                // If the failure happens before any id is read, failedId is null and no
+                // failed object is recorded.
+                if (failedId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(failedId));
                 Utility.ShowError(e);
             }
             finally
