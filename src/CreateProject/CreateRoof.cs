@@ -121,9 +121,10 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 // roofId holds the id of the last roof that was reached, or null if the exception
-                // came before any roof. In that case long.Parse(null) throws inside the catch.
+                // came before any roof. In that case no failed object is recorded.
                 e.Source = roofId;
-                DataHelper.AddConvertFailedObject(long.Parse(roofId));
+                if (roofId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(roofId));
                 ShowError(e);
             }
             finally
@@ -151,8 +152,8 @@ namespace InterOpVALMEVIO.CreateProject
         /// <param name="dictRoofType"></param>
         protected void ConvertRoofType(XmlNode roofsNode, string nodeName, Guid guid, ref Dictionary<string, ElementId> dictRoofType)
         {
-            // Creates one duplicated RoofType per distinct type name, with every layer set to that
-            // name's thickness. Each name is mapped to its new type id in dictRoofType.
+            // Creates one duplicated RoofType per distinct type name, with its layers scaled so that
+            // their total is that name's thickness. Each name is mapped to its new type id in dictRoofType.
             m_listRoofType = FindElement(m_rvtDoc, typeof(Autodesk.Revit.DB.RoofType));
             Dictionary<string, double> dictThickness = new Dictionary<string, double>();
             XmlNodeList subNodeList = roofsNode.SelectNodes(nodeName);
@@ -228,11 +229,11 @@ namespace InterOpVALMEVIO.CreateProject
                 }
                 
                 CompoundStructure curStructure = roofType.GetCompoundStructure();
+                double totalWidth = curStructure.GetWidth();
                 for (int i = 0; i < curStructure.LayerCount; i++)
                 {
-                    // Every layer gets the full thickness, so a structure with n layers ends up n
-                    // times as thick as the XML value.
-                    curStructure.SetLayerWidth(i, Utility.mmToFeet(curThickness.Value));
+                    // Layers are scaled so that the whole structure is as thick as the XML value.
+                    curStructure.SetLayerWidth(i, curStructure.GetLayerWidth(i) * Utility.mmToFeet(curThickness.Value) / totalWidth);
                 }
                 roofType.SetCompoundStructure(curStructure);
 
@@ -346,9 +347,9 @@ namespace InterOpVALMEVIO.CreateProject
 
                 CurveArray profileCurveArray = m_rvtApp.Create.NewCurveArray();
                 List<CurveGeometry> lsCurveGeometry = new List<CurveGeometry>();
-                // The result is ignored. A failed outline still goes on to NewFootPrintRoof, which
-                // may throw, and that exception is caught in Create.
-                GetFootprint(profileNode, sId, ref profileCurveArray, ref lsCurveGeometry);
+                // A failed outline makes this roof fail without creating it.
+                if (!GetFootprint(profileNode, sId, ref profileCurveArray, ref lsCurveGeometry))
+                    return false;
 
                 Dictionary<string, SlopeData> mapSlopeData = new Dictionary<string, SlopeData>();
                 GetSlopeDataFromFootprint(profileNode, ref mapSlopeData);
