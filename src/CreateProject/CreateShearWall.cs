@@ -105,7 +105,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = wallId;
-                DataHelper.AddConvertFailedObject(long.Parse(wallId));
+                if (wallId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(wallId));
                 ShowError(e);
             }
             finally
