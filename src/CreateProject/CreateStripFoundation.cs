@@ -127,7 +127,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = beamId;
-                DataHelper.AddConvertFailedObject(long.Parse(beamId));
+                if (beamId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(beamId));
                 Utility.ShowError(e);
             }
             finally
