@@ -102,7 +102,7 @@ namespace InterOpVALMEVIO.CreateProject
                             {
                                 Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, 0d);
                             }
-                            Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, 1);
+                            Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, isStructural ? 1 : 0);
                             Utility.SetParameter(floor.Parameters, BuiltInParameter.ELEM_CATEGORY_PARAM_MT, 0);
                         }
                         else
@@ -182,7 +182,7 @@ namespace InterOpVALMEVIO.CreateProject
                             {
                                 Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, 0d);
                             }
-                            Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, 1);
+                            Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL, isStructural ? 1 : 0);
                             Utility.SetParameter(floor.Parameters, BuiltInParameter.ELEM_CATEGORY_PARAM_MT, 0);
                             if ("ElevationDifference" == defType || startOffSetSlope > 0)
                             {//设置坡度线
@@ -433,11 +433,11 @@ namespace InterOpVALMEVIO.CreateProject
                     nType = newFloorType.Duplicate(item.Key) as FloorType;
                 }
                     var _CompoundStructure = nType.GetCompoundStructure();
-                // Every layer is set to the full thickness, so a type with n layers ends up n
-                // times as thick. For example, 2 layers at 120 mm gives 240 mm in total.
+                // Each layer is scaled in proportion, so the total equals the source thickness.
+                double totalWidth = _CompoundStructure.GetWidth();
                 for (int i = 0; i < _CompoundStructure.LayerCount; i++)
                 {
-                    _CompoundStructure.SetLayerWidth(i, Utility.mmToFeet(item.Value));
+                    _CompoundStructure.SetLayerWidth(i, _CompoundStructure.GetLayerWidth(i) * Utility.mmToFeet(item.Value) / totalWidth);
                 }
                 nType.SetCompoundStructure(_CompoundStructure);
                 dictFloorType.Add(item.Key, nType.Id);
