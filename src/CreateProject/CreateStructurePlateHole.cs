@@ -100,8 +100,9 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 e.Source = sGBMId;
                 // If the failure happens before any id is read, sGBMId is still null here and
-                // long.Parse throws inside the handler.
-                DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
+                // no failed object is recorded.
+                if (sGBMId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
                 Utility.ShowError(e);
             }
             finally
