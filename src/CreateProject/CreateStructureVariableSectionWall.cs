@@ -91,7 +91,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = sGBMId;
-                DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
+                if (sGBMId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
                 Utility.ShowError(e);
             }
             finally
@@ -108,8 +109,8 @@ namespace InterOpVALMEVIO.CreateProject
             return true;
         }
         /// <summary>
-        /// Returns true even when the catch block has recorded a failure, so the caller also logs
-        /// that node as succeeded.
+        /// Returns false when the catch block has recorded a failure, so the caller logs that node
+        /// as failed.
         /// </summary>
         public bool CreateOneWall(XmlNode wallNode, Dictionary<string, ElementId> dictWallType, out ElementId wallId)
         {
@@ -216,6 +217,7 @@ namespace InterOpVALMEVIO.CreateProject
                 e.Source = sGBMId;
                 DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
                 Utility.ShowError(e);
+                return false;
             }
             return true;
         }
