@@ -30,8 +30,8 @@ namespace InterOpVALMEVIO.CreateProject
         }
    
         /// <summary>
-        /// Adds to dictWallType one duplicated wall type per distinct mapped name, with every layer
-        /// set to the node's thickness. The first thickness seen for a name wins.
+        /// Adds to dictWallType one duplicated wall type per distinct mapped name, with its layers
+        /// scaled so the total matches the node's thickness. The first thickness seen for a name wins.
         /// </summary>
         protected void ConvertWallType(XmlNode wallsNode,
             string sWallNodeName,
@@ -75,9 +75,9 @@ namespace InterOpVALMEVIO.CreateProject
                 WallType wallType = elem as WallType;
                 if (wallType == null)
                     continue;
-                // Falls back to the first wall type found, unless one of the listed unique ids is
+                // Falls back to the first basic wall type found, unless one of the listed unique ids is
                 // present, in which case that type becomes the base.
-                if (defaultWallTypeId == ElementId.InvalidElementId)
+                if (defaultWallTypeId == ElementId.InvalidElementId && wallType.Kind == WallKind.Basic)
                 {
                     defaultWallTypeId = wallType.Id;
                 }
@@ -91,7 +91,7 @@ namespace InterOpVALMEVIO.CreateProject
                 //载入墙类型
                 listWallTypeName.Add(wallType.Name);
             }
-            // A document with no wall types gets no new types, so every wall in the batch later
+            // A document with no usable base wall type gets no new types, so every wall in the batch later
             // fails its lookup.
             if (ElementId.InvalidElementId == defaultWallTypeId)
                 return ;
@@ -111,11 +111,11 @@ namespace InterOpVALMEVIO.CreateProject
                     wallType = defaultWallType.Duplicate(wallTypeName.Key) as WallType;
                 }
                 CompoundStructure structure = wallType.GetCompoundStructure();
-                // Every layer takes the full thickness, so a base type with more than one layer
-                // ends up thicker than the node's value.
+                // Layers are scaled in proportion so that their total matches the node's value.
+                double totalWidth = structure.GetWidth();
                 for (int i = 0; i < structure.LayerCount; i++)
                 {
-                    structure.SetLayerWidth(i, Utility.mmToFeet(wallTypeName.Value));
+                    structure.SetLayerWidth(i, structure.GetLayerWidth(i) * Utility.mmToFeet(wallTypeName.Value) / totalWidth);
                 }
                 wallType.SetCompoundStructure(structure);
                 dictWallType.Add(wallTypeName.Key, wallType.Id);

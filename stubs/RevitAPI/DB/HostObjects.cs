@@ -23,8 +23,11 @@ namespace Autodesk.Revit.DB
         internal override void Reset() { Structure = GetCompoundStructure(); }
     }
 
+    public enum WallKind { Unknown = -1, Basic, Curtain, Stacked }
+
     public partial class WallType : HostObjAttributes
     {
+        public WallKind Kind { get; internal set; }
         public double Width { get { return Structure.GetWidth(); } }
     }
 
