@@ -18,8 +18,6 @@ namespace InterOpVALMEVIO.CreateProject
     {
         ProgressForm m_ProgressForm;
 
-        Dictionary<FamilySymbol, XmlNode> m_symNodeDict;
-
         private RvtApplication m_rvtApp = null;
         private XmlDocument m_xmlDoc = null;
         private Document m_rvtDoc = null;
@@ -29,8 +27,6 @@ namespace InterOpVALMEVIO.CreateProject
             m_rvtApp = rvtApp;
             m_rvtDoc = rvtDoc;
             m_xmlDoc = xmlDoc;
-
-            m_symNodeDict = new Dictionary<FamilySymbol, XmlNode>();
         }
         public void setConvertProgressForm(ProgressForm progressForm)
         {
@@ -38,9 +34,6 @@ namespace InterOpVALMEVIO.CreateProject
         }
         public bool Create()
         {
-            // Cleared so that a second call does not place pits left over from an earlier run.
-            m_symNodeDict.Clear();
-
             if (m_rvtDoc == null || m_xmlDoc == null)
                 return false;
 
@@ -67,6 +60,7 @@ namespace InterOpVALMEVIO.CreateProject
                     m_ProgressForm.SetUIInfo4Category("转换集水坑", sumpPitNodes.Count);
                 }
 
+                List<KeyValuePair<FamilySymbol, XmlNode>> symNodes = new List<KeyValuePair<FamilySymbol, XmlNode>>();
                 foreach (XmlNode sumpPitNode in sumpPitNodes)
                 {
                     if (m_ProgressForm != null)
@@ -91,9 +85,8 @@ namespace InterOpVALMEVIO.CreateProject
                         Utility.WriteToLog(sWarn);
                         continue;
                     }
-                    // Keyed by symbol, so two pits with the same family type throw on Add, which
-                    // the catch ends for the whole step before any pit is placed.
-                    m_symNodeDict.Add(pFamilySymbol, sumpPitNode);
+                    // Kept in a list, so two pits with the same family type are each placed.
+                    symNodes.Add(new KeyValuePair<FamilySymbol, XmlNode>(pFamilySymbol, sumpPitNode));
                 }
 
                 XmlDocument xmlLogDoc = LogHelper.GetInstance().XmlLogDoc;
@@ -102,7 +95,7 @@ namespace InterOpVALMEVIO.CreateProject
                 trans = new Transaction(m_rvtDoc, "Convert_Create_SumpPit");
                 trans.Start();
 
-                foreach (KeyValuePair<FamilySymbol, XmlNode> pair in m_symNodeDict)
+                foreach (KeyValuePair<FamilySymbol, XmlNode> pair in symNodes)
                 {
                     sGBMId = pair.Value.Attributes["id"].Value;
                     ElementId funEleId;
@@ -120,7 +113,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = sGBMId;
-                DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
+                if (sGBMId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(sGBMId));
                 Utility.ShowError(e);
             }
             finally
@@ -182,9 +176,9 @@ namespace InterOpVALMEVIO.CreateProject
                 ElementId mirroredId = Utility.MirrorElement(m_rvtDoc, gInstance.Id, mirrorPlane);
                 if (mirroredId != ElementId.InvalidElementId)
                 {
-                    // These transactions start while the outer transaction is still open, so Revit
-                    // has to accept them as nested transactions.
-                    using (Transaction trans = new Transaction(m_rvtDoc, "Remove old Family Instance"))
+                    // These start while the outer transaction is still open, so they run as
+                    // sub-transactions of it.
+                    using (SubTransaction trans = new SubTransaction(m_rvtDoc))
                     {
                         trans.Start();
                         m_rvtDoc.Delete(gInstance.Id);
@@ -193,7 +187,7 @@ namespace InterOpVALMEVIO.CreateProject
                     }
                 }
             }
-            using (Transaction trans = new Transaction(m_rvtDoc, "Rotate Generic Family"))
+            using (SubTransaction trans = new SubTransaction(m_rvtDoc))
             {
                 trans.Start();
                 Utility.RotateElement(m_rvtDoc, gInstance.Id, pointFamilyNode);
