@@ -174,7 +174,7 @@ namespace InterOpVALMEVIO.CreateProject
             XmlAttribute startOffSet = wallNode.Attributes["startOffSet"];
             XmlAttribute endOffSet = wallNode.Attributes["endOffSet"];
             string type = wallNode.Attributes["type"].Value;
-            string thickness = wallNode.Attributes["thickness"].Value;
+            string thickness = null == wallNode.Attributes["thickness"] ? null : wallNode.Attributes["thickness"].Value;
             XmlAttribute topLevelId = wallNode.Attributes["topLevelId"];
 
             XYZ p1 = Utility.String2Point(start); 
@@ -192,7 +192,7 @@ namespace InterOpVALMEVIO.CreateProject
             Curve curve = null;
 
             long lvlId = long.Parse(levelId);
-            double thick = double.Parse(thickness);
+            double thick = null == thickness ? 0 : double.Parse(thickness);
             
             // With no mid attribute the wall is straight; with one, the arc passes through start,
             // end and mid.
@@ -257,8 +257,8 @@ namespace InterOpVALMEVIO.CreateProject
         }
 
         /// <summary>
-        /// Creates one Revit wall type per distinct source type name, every layer set to that
-        /// name's thickness; the first thickness seen for a name wins.
+        /// Creates one Revit wall type per distinct source type name, its layers scaled so that
+        /// their total is that name's thickness; the first thickness seen for a name wins.
         /// </summary>
         private void ConvertWallType(XmlNode wallsNode, ref Dictionary<String, ElementId> dictWallType)
         {
@@ -287,9 +287,9 @@ namespace InterOpVALMEVIO.CreateProject
                 WallType type = e as WallType;
                 if (null == type) continue;
 
-                // The first wall type found is the fallback template; any of the listed unique ids
+                // The first basic wall type found is the fallback template; any of the listed unique ids
                 // replaces it, the last match in enumeration order winning.
-                if (ElementId.InvalidElementId == wallTypeTempId)
+                if (ElementId.InvalidElementId == wallTypeTempId && WallKind.Basic == type.Kind)
                 {
                     wallTypeTempId = type.Id;
 
@@ -323,11 +323,11 @@ namespace InterOpVALMEVIO.CreateProject
                     newWallType = wallTypeTemp.Duplicate(wallTypeAndThickness.Key) as WallType;
                 }
                 CompoundStructure cs = newWallType.GetCompoundStructure();
-                // Every layer gets the full thickness, so a template with three layers yields a
-                // wall three times the source thickness, for example 200 mm becomes 600 mm.
+                // Layers are scaled in proportion, so the total matches the source thickness.
+                double totalWidth = cs.GetWidth();
                 for (int nIndex = 0; nIndex < cs.LayerCount; nIndex++)
                 {
-                    cs.SetLayerWidth(nIndex, Utility.mmToFeet(wallTypeAndThickness.Value));
+                    cs.SetLayerWidth(nIndex, cs.GetLayerWidth(nIndex) * Utility.mmToFeet(wallTypeAndThickness.Value) / totalWidth);
                 }
                 newWallType.SetCompoundStructure(cs);
                 dictWallType.Add(wallTypeAndThickness.Key, newWallType.Id);
