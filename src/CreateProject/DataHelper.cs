@@ -62,15 +62,14 @@ namespace InterOpVALMEVIO.CreateProject
         public bool OutputIdMapToFile(string sFilePath)
         {
             StreamWriter StreamW = null;
-            // Overwriting an existing file without truncation leaves old trailing text if the new
-            // content is shorter.
+            // An existing file is truncated before the new content is written.
             if (!File.Exists(sFilePath))
             {
                 StreamW = File.CreateText(sFilePath);
             }
             else
             {
-                FileStream fs = File.OpenWrite(sFilePath);
+                FileStream fs = new FileStream(sFilePath, FileMode.Create, FileAccess.Write);
                 StreamW = new StreamWriter(fs);
             }
             
