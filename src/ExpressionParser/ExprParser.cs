@@ -55,8 +55,8 @@ namespace InterOpVALMEVIO.ExpressionParser
             int iCount = 0;
             SearchNestIf(m_rootNode, ref iCount);
          
-            // Counts every if inside function arguments. More than one means an if is nested in
-            // another if's arguments.
+            // Gives the deepest chain of ifs inside function arguments. More than one means an if
+            // is nested in another if's arguments.
             return iCount > 1;
         }
         public List<string>  GetAllParameters()
@@ -397,15 +397,19 @@ namespace InterOpVALMEVIO.ExpressionParser
                 ExprFunctionNode funcNode = rootNode as ExprFunctionNode;
                 if (funcNode != null)
                 {
-                    if (string.Compare(funcNode.Data.GetValue(), "if", true) == 0)
-                    {
-                        iCount = iCount + 1;
-                    }
+                    int iDeepest = 0;
                     int iParmaCounter = funcNode.GetParams().ParamCount();
                     for (int i = 0; i < iParmaCounter; i++)
                     {
-                        SearchNestIf(funcNode.GetParams().GetParamNode(i), ref iCount);
+                        int iParamDepth = 0;
+                        SearchNestIf(funcNode.GetParams().GetParamNode(i), ref iParamDepth);
+                        iDeepest = Math.Max(iDeepest, iParamDepth);
                     }
+                    if (string.Compare(funcNode.Data.GetValue(), "if", true) == 0)
+                    {
+                        iDeepest = iDeepest + 1;
+                    }
+                    iCount = Math.Max(iCount, iDeepest);
                 }
             }
         }
