@@ -52,6 +52,7 @@ namespace InterOpVALMEVIO
                 openFileDialog.Filter = "Project(*.gac,*.gmc,*.gbp)|*.gac;*.gmc;*.gbp";
                 if (openFileDialog.ShowDialog() != DialogResult.OK)
                 {
+                    tg.RollBack();
                     return Result.Succeeded;
                 }
 
@@ -60,6 +61,7 @@ namespace InterOpVALMEVIO
                     ConvertAllFamilyDlg cDlg = new ConvertAllFamilyDlg();
                     if (cDlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                     {
+                        tg.RollBack();
                         return Result.Succeeded;
                     }
                 }
@@ -80,6 +82,7 @@ namespace InterOpVALMEVIO
                 if (string.IsNullOrEmpty(RetStr))
                 {
                     Utility.WriteToLog(VALMEVIO_TR("XML的内容为空."));
+                    tg.RollBack();
                     return Result.Succeeded;
                 }
 
@@ -96,6 +99,7 @@ namespace InterOpVALMEVIO
                     if (!rvtDoc.IsFamilyDocument)
                     {
                         messages = VALMEVIO_TR("只能在族文档下转换族文件!");
+                        tg.RollBack();
                         return Result.Failed;
                     }
 
@@ -109,6 +113,7 @@ namespace InterOpVALMEVIO
                     if (rvtDoc.IsFamilyDocument)
                     {
                         messages = VALMEVIO_TR("只能在项目文档下转换项目文件!");
+                        tg.RollBack();
                         return Result.Failed;
                     }
 
