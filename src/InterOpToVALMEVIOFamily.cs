@@ -262,7 +262,7 @@ namespace InterOpVALMEVIO
                 //重命名族
                 if (string.Compare(s, fProFile.Name, true) != 0)
                 {
-                    using (Transaction tr = new Transaction(m_rvtDoc, "Modify family name"))
+                    using (Transaction tr = new Transaction(rvtDoc, "Modify family name"))
                     {
                         tr.Start();
 
