@@ -92,7 +92,9 @@ namespace InterOpVALMEVIO
             m_bAllOk = true;
             // When the output directory equals the input directory, the log is written next to the
             // source file, and a log of the same name there is replaced.
-            if (fileInfo.Directory.Equals(new DirectoryInfo(sOutDir)))
+            if (string.Equals(fileInfo.Directory.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
+                new DirectoryInfo(sOutDir).FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
+                System.StringComparison.OrdinalIgnoreCase))
             {
                 m_bOnlyOverwriteLog = true;
             }
