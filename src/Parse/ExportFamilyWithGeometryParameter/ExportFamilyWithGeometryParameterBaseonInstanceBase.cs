@@ -216,9 +216,9 @@ namespace InterOpVALMEVIO.Parse.ExportFamilyWithGeometryParameter
                                 // int. A non-numeric key throws here.
                                 Autodesk.Revit.DB.ElementId idInstance = new Autodesk.Revit.DB.ElementId(Convert.ToInt32(entry.Key));
                                 transactionInstance.Start();
-                                // The parameters are applied to rvtDoc, not docFamilyEdit, while
-                                // the open transaction is on docFamilyEdit.
-                                UpdateFamilyAccordingtoInstanceSpecialParameter(rvtDoc, entry.Value);
+                                // The parameters are applied to docFamilyEdit, where the open
+                                // transaction is.
+                                UpdateFamilyAccordingtoInstanceSpecialParameter(docFamilyEdit, entry.Value);
                                 transactionInstance.Commit();
                                 m_fileNamePostfix = m_fileNamePostfix + 1;
                                 string sPath2 = System.IO.Path.Combine(sFamilyXmlPath1, family.Name + m_fileNamePostfix.ToString() + ".xml");
