@@ -362,7 +362,7 @@ namespace InterOpVALMEVIO.ParseFamily
             XmlElement eleProfileFamilyInstance = m_xmlDoc.CreateElement("ProfileFamilyInstance");
             eleProfileFamilyInstances.AppendChild(eleProfileFamilyInstance);
             eleProfileFamilyInstance.SetAttribute("profileId", sweep.ProfileSymbol.Profile.Id.ToString());
-            eleProfileFamilyInstance.SetAttribute("profileName", sweep.ProfileSymbol.Profile.Name);
+            eleProfileFamilyInstance.SetAttribute("profileName", sweep.ProfileSymbol.Profile.Family.Name);
 
             // EditFamily opens a separate family document to read its current type name. It throws
             // if the current document is itself being edited or is not suited to family editing.
@@ -372,17 +372,24 @@ namespace InterOpVALMEVIO.ParseFamily
             // in.
             if (null == familyDoc)
                 return;
-            if (!familyDoc.IsFamilyDocument)
-                return;
-            FamilyManager familyManager = familyDoc.FamilyManager;
-            if (familyManager.Types.IsEmpty)
-                return;
-            // Only the family's current type is recorded, even when it has several types.
-            FamilyType ft = familyManager.CurrentType;
-            string profileTypeName = ft.Name;
+            try
+            {
+                if (!familyDoc.IsFamilyDocument)
+                    return;
+                FamilyManager familyManager = familyDoc.FamilyManager;
+                if (familyManager.Types.IsEmpty)
+                    return;
+                // Only the family's current type is recorded, even when it has several types.
+                FamilyType ft = familyManager.CurrentType;
+                string profileTypeName = ft.Name;
 
 
-            eleProfileFamilyInstance.SetAttribute("profileTypeName", profileTypeName);
+                eleProfileFamilyInstance.SetAttribute("profileTypeName", profileTypeName);
+            }
+            finally
+            {
+                familyDoc.Close(false);
+            }
         }
 
         private void Write2ProfileInstance(FamilySymbolProfile profileSymbol)
@@ -411,23 +418,30 @@ namespace InterOpVALMEVIO.ParseFamily
             XmlElement eleProfileFamilyInstance = m_xmlDoc.CreateElement("ProfileFamilyInstance");
             eleProfileFamilyInstances.AppendChild(eleProfileFamilyInstance);
             eleProfileFamilyInstance.SetAttribute("profileId", profileSymbol.Profile.Id.ToString());
-            eleProfileFamilyInstance.SetAttribute("profileName", profileSymbol.Profile.Name);
+            eleProfileFamilyInstance.SetAttribute("profileName", profileSymbol.Profile.Family.Name);
 
             // Same steps as the Sweep overload: open the profile family and take the name of its
             // current type. Any early return leaves the entry without profileTypeName.
             Document familyDoc = m_rvtDoc.EditFamily(profileSymbol.Profile.Family);
             if (null == familyDoc)
                 return;
-            if (!familyDoc.IsFamilyDocument)
-                return;
-            FamilyManager familyManager = familyDoc.FamilyManager;
-            if (familyManager.Types.IsEmpty)
-                return;
-            FamilyType ft = familyManager.CurrentType;
-            string profileTypeName = ft.Name;
+            try
+            {
+                if (!familyDoc.IsFamilyDocument)
+                    return;
+                FamilyManager familyManager = familyDoc.FamilyManager;
+                if (familyManager.Types.IsEmpty)
+                    return;
+                FamilyType ft = familyManager.CurrentType;
+                string profileTypeName = ft.Name;
 
 
-            eleProfileFamilyInstance.SetAttribute("profileTypeName", profileTypeName);
+                eleProfileFamilyInstance.SetAttribute("profileTypeName", profileTypeName);
+            }
+            finally
+            {
+                familyDoc.Close(false);
+            }
         }
     }
 }
