@@ -87,11 +87,15 @@ namespace InterOpVALMEVIO.ParseFamily
                             // title "A.b.rfa" that is "A".
                             string sCurrentFamilyName = Utility.CheckFamilyName(m_rvtDoc.Title.Split('.')[0], docFamily.Title.Split('.')[0]); // 当前家族的名字
                             string sBackupFamilyName = fy.Name;
+                            try
+                            {
                             // The rename runs only when the two names differ, compared without
                             // regard to case. Names that differ only in case keep the old name,
                             // and no transaction is opened.
                             if (0 != string.Compare(sCurrentFamilyName, fy.Name, true))
                             {
+                                docFamily.Close(false);
+                                docFamily = null;
                                 using (Transaction transaction = new Transaction(m_rvtDoc, "Modify family name"))
                                 {
                                     transaction.Start();
@@ -114,6 +118,10 @@ namespace InterOpVALMEVIO.ParseFamily
 
                             FamilyType currentFamilyType = familyManager.CurrentType;
                             string sCurrentFamilyTypeName = currentFamilyType.Name; // 当前族类型的名字
+                            // Closed before ConvertInstanceSpecialParameter opens the same family
+                            // and closes it again.
+                            docFamily.Close(false);
+                            docFamily = null;
 
                             // These attributes are set only after every check that can skip the
                             // instance. An instance that is skipped never adds an element.
@@ -173,12 +181,18 @@ namespace InterOpVALMEVIO.ParseFamily
                             Utility.ConvertInstanceSpecialParameter(m_xmlDoc, m_rvtDoc, fi, xmlInstance);
                             ConvertAssociateParameters(fi, xmlInstance);
 
-                            // rollback the family builtin name
-                            using (Transaction transaction = new Transaction(m_rvtDoc, "Rollback family name"))
+                            }
+                            finally
                             {
-                                transaction.Start();
-                                fy.Name = sBackupFamilyName;
-                                transaction.Commit();
+                                if (null != docFamily)
+                                    docFamily.Close(false);
+                                // rollback the family builtin name
+                                using (Transaction transaction = new Transaction(m_rvtDoc, "Rollback family name"))
+                                {
+                                    transaction.Start();
+                                    fy.Name = sBackupFamilyName;
+                                    transaction.Commit();
+                                }
                             }
                         }
                         else
