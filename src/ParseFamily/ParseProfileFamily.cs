@@ -138,14 +138,23 @@ namespace InterOpVALMEVIO.ParseFamily
         {
             CurveElement cur = head;
             CurveElement end = null;
+            bool bBack = false;
             while (end != head)
             {                
                 end = GetNextDetailCurve(cur, listCurve, path);
                 if(null != end)
                 {
-                    curveArray.Add(end);
+                    if (bBack)
+                        curveArray.Insert(0, end);
+                    else
+                        curveArray.Add(end);
                     path.Add(end);
                     cur = end;
+                }
+                else if (!bBack)
+                {
+                    bBack = true;
+                    cur = head;
                 }
                 else
                 {
