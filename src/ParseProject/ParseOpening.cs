@@ -59,12 +59,12 @@ namespace InterOpVALMEVIO.ParseProject
                         XYZ boundary_Pt_min = Utility.FeetTomm(one.BoundaryRect[0]);
                         XYZ boundary_Pt_max = Utility.FeetTomm(one.BoundaryRect[1]);
 
-                        // For a wall opening the box spans Z and one horizontal axis. When the X
-                        // extent is near zero, the wall runs along Y, so the width is taken from
-                        // Y. For example, min (0,0,0) and max (0,900,2100) give width 900 and
+                        // For a wall opening the box spans Z and the horizontal direction of the
+                        // wall, so the width is the horizontal distance between the two corners.
+                        // For example, min (0,0,0) and max (0,900,2100) give width 900 and
                         // height 2100.
                         double height = Math.Abs(boundary_Pt_max.Z - boundary_Pt_min.Z);
-                        double width = Math.Abs(boundary_Pt_max.X - boundary_Pt_min.X);
+                        double width = Math.Sqrt((boundary_Pt_max.X - boundary_Pt_min.X) * (boundary_Pt_max.X - boundary_Pt_min.X) + (boundary_Pt_max.Y - boundary_Pt_min.Y) * (boundary_Pt_max.Y - boundary_Pt_min.Y));
                         if (Math.Abs(width) < 1e-06)
                         {
                             width = Math.Abs(boundary_Pt_max.Y - boundary_Pt_min.Y);
