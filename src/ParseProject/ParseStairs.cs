@@ -55,7 +55,7 @@ namespace InterOpVALMEVIO.ParseProject
 
         /// <summary>
         /// Collects by category, not by class, so every element in the stairs category is returned,
-        /// including type elements, since no instance-only filter is applied.
+        /// excluding type elements, since an instance-only filter is applied.
         /// </summary>
         private IList<Element> GetStairs()
         {
@@ -68,7 +68,7 @@ namespace InterOpVALMEVIO.ParseProject
             LogicalOrFilter zeroCategoryFilter = new LogicalOrFilter(listCategoryFilters);
 
             FilteredElementCollector fec = new FilteredElementCollector(m_rvtDoc);
-            IList<Element> FloorComponentList = fec.WherePasses(zeroCategoryFilter).ToElements();
+            IList<Element> FloorComponentList = fec.WherePasses(zeroCategoryFilter).WhereElementIsNotElementType().ToElements();
 
             return FloorComponentList;
         }
