@@ -194,6 +194,8 @@ namespace InterOpVALMEVIO
                         {
                             messages = VALMEVIO_TR("只能在族文档下转换族文件!");
                             SetButtonStatus(uiApp, true);
+                            pf2.Close();
+                            ProgressForm.ReleaseProgressFormInstance();
                             return Result.Failed;
                         }
                         
@@ -207,6 +209,8 @@ namespace InterOpVALMEVIO
                         {
                             messages = VALMEVIO_TR("只能在项目文档下转换项目文件!");
                             SetButtonStatus(uiApp, true);
+                            pf2.Close();
+                            ProgressForm.ReleaseProgressFormInstance();
                             return Result.Failed;
                         }
 
@@ -228,8 +232,8 @@ namespace InterOpVALMEVIO
                 rvtApp.FailuresProcessing -= ApplicationFailuresProcessing;
                 Utility.CloseLog();
             }
-            // Reached after a normal run or a handled exception. The early returns inside try skip
-            // the progress-form release.
+            // Reached after a normal run or a handled exception. The early returns inside try that
+            // come before the progress form is fetched skip the progress-form release.
             ProgressForm.ReleaseProgressFormInstance();
             SetButtonStatus(uiApp, true);
             return Result.Succeeded;
@@ -252,6 +256,8 @@ namespace InterOpVALMEVIO
             {
                 string sNodeName = "//InterOpToRevit/" + sNameTag;
                 XmlNode ndNodes = xmlDoc.SelectSingleNode(sNodeName);
+                if (null == ndNodes)
+                    continue;
                 // The indexer overwrites, so repeated runs on one command instance replace counts
                 // instead of adding to them.
                 m_CategoryNamesAndCount[sNameTag] = ndNodes.ChildNodes.Count;
