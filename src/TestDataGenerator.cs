@@ -105,10 +105,9 @@ namespace InterOpVALMEVIO
             {
 
                 XmlNode rootNode = m_xmlDoc.SelectSingleNode("TestData");
-                // The category name is used directly as an element name; a name that is not a
-                // valid XML name throws, that node is skipped, but its count still goes into the
-                // total.
-                XmlElement categoryNode = m_xmlDoc.CreateElement(category.Name);
+                // The category name is encoded into a valid XML element name, so characters such
+                // as spaces are escaped rather than rejected.
+                XmlElement categoryNode = m_xmlDoc.CreateElement(XmlConvert.EncodeLocalName(category.Name));
 
                 rootNode.AppendChild(categoryNode);
 
