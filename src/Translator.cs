@@ -41,9 +41,9 @@ namespace InterOpVALMEVIO
                     // back to the source.
                     if (sChinese.Length > 0 && sEnglish.Length > 0)
                     {
-                        // Add throws on a duplicate source, ignoring case, which aborts the rest
-                        // of the load and makes it return false.
-                        m_dictLanguage.Add(sChinese,sEnglish);
+                        // A later duplicate source, ignoring case, replaces the earlier one and
+                        // the rest of the load continues.
+                        m_dictLanguage[sChinese] = sEnglish;
                     }
                 }
             }
