@@ -159,11 +159,6 @@ namespace InterOpVALMEVIO
         {
             if(null == m_streamWriterLog)
             {
-                //设置日志文件
-                if(!Directory.Exists(GetLogFilePath()))
-                {
-                    Directory.CreateDirectory(GetLogFilePath());
-                }
                 // A new file is opened only the first time per session, named from the current
                 // time down to milliseconds. Two-digit fields are zero-padded, so month 3 and hour
                 // 9 appear as "03" and "09".
@@ -177,8 +172,13 @@ namespace InterOpVALMEVIO
                     + DateTime.Now.Millisecond.ToString("D3") + ".log");
                 try
                 {
-                    // If the file cannot be created, the exception is swallowed and the writer
-                    // stays null.
+                    //设置日志文件
+                    if(!Directory.Exists(GetLogFilePath()))
+                    {
+                        Directory.CreateDirectory(GetLogFilePath());
+                    }
+                    // If the folder or the file cannot be created, the exception is swallowed and
+                    // the writer stays null.
                     m_streamWriterLog = new StreamWriter(m_sLogFile);
                 }
                 catch(Exception ex)
@@ -186,6 +186,8 @@ namespace InterOpVALMEVIO
                     string tem = ex.Message;
                 }
             }
+            if(null == m_streamWriterLog)
+                return;
             StringBuilder sb = new StringBuilder();
             sb.Append(DateTime.Now.ToString());
             sb.Append(" ");
@@ -608,10 +610,12 @@ namespace InterOpVALMEVIO
                     switch(intDefn.ParameterType)
                     {
                         case (ARDB.ParameterType.Integer):
-                        case (ARDB.ParameterType.Number):
-                            // Integer and Number parameters both go through int.Parse, so text
+                            // Integer parameters go through int.Parse, so text
                             // such as "2.5" throws.
                             retVal = para.Set(int.Parse(sValue));
+                            break;
+                        case (ARDB.ParameterType.Number):
+                            retVal = para.Set(double.Parse(sValue));
                             break;
                         // 以下类型的参数的单位为英尺
                         case ARDB.ParameterType.Length:
@@ -752,10 +756,10 @@ namespace InterOpVALMEVIO
             String oldName = sFamilyName;
             int insertIndex = 2;
             bool isNewName = false;
-            // A candidate name counts as taken only when the list holds it in exactly its
-            // upper-case or lower-case form. Each clash appends the next counter to the current
+            // A candidate name counts as taken when the list holds it in any letter case.
+            // Each clash appends the next counter to the current
             // name, so "abc" taken as "abc" and "abc2" becomes "abc2" and then "abc23".
-            while(lstrElem.Contains(sFamilyName.ToUpper()) || lstrElem.Contains(sFamilyName.ToLower()))
+            while(lstrElem.Contains(sFamilyName, StringComparer.OrdinalIgnoreCase))
             {
                 isNewName = true;
                 sFamilyName = sFamilyName + insertIndex.ToString();
@@ -1023,8 +1027,8 @@ namespace InterOpVALMEVIO
                     // If the element's own transform holds a rotation about its Z axis, it is
                     // first undone about the element's location point before the X rotation is
                     // applied.
-                    ARDB.XYZ yVecTmp = tranRet.OfVector(tranRet.BasisY);
-                    double dRadian = tranRet.BasisX.AngleOnPlaneTo(yVecTmp, tranRet.BasisZ);
+                    ARDB.XYZ xVecTmp = tranRet.OfVector(tranRet.BasisX);
+                    double dRadian = tranRet.BasisX.AngleOnPlaneTo(xVecTmp, tranRet.BasisZ);
                     // Angles within DOUBLE_EPS of zero skip the correcting rotation.
                     if(Math.Abs(dRadian) > (Utility.DOUBLE_EPS))
                     {
@@ -1422,9 +1426,8 @@ namespace InterOpVALMEVIO
         /// <returns></returns>
         public static XmlNode GetRootNode(XmlDocument xmlDoc)
         {
-            // This returns the first child node, which is the XML declaration when the file has
-            // one, not the root element.
-            return xmlDoc.FirstChild;
+            // This returns the root element, skipping any XML declaration.
+            return xmlDoc.DocumentElement;
         }
 
         /// <summary>
@@ -1597,17 +1600,19 @@ namespace InterOpVALMEVIO
         public static ARDB.ElementId FindColumnLevel(ARDB.Document rvtDoc)
         {
             IList<ARDB.Element> ls = FindElement(rvtDoc, typeof(ARDB.Level));
+            ARDB.ElementId retId = ARDB.ElementId.InvalidElementId;
+            double dTop = DOUBLE_EPS;
             foreach(ARDB.Element item in ls)
             {
                 ARDB.Level level = item as ARDB.Level;
-                // Returns the first level above zero elevation in collector order, which is not
-                // necessarily the highest.
-                if(null != level && level.Elevation > DOUBLE_EPS)
+                // Keeps the highest level above zero elevation.
+                if(null != level && level.Elevation > dTop)
                 {
-                    return level.Id;
+                    dTop = level.Elevation;
+                    retId = level.Id;
                 }
             }
-            return ARDB.ElementId.InvalidElementId;
+            return retId;
         }
         #endregion
 
@@ -1738,6 +1743,7 @@ namespace InterOpVALMEVIO
                     }
                 }
             }
+            fDoc.Close(false);
         }
         #region 返回对应族参数的值
         /// <summary>
@@ -1878,6 +1884,7 @@ namespace InterOpVALMEVIO
                     }
                 }
             }
+            fDoc.Close(false);
             return retVal;
         }
         /// <summary>
