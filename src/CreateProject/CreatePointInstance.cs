@@ -123,7 +123,8 @@ namespace InterOpVALMEVIO.CreateProject
             catch (Exception e)
             {
                 e.Source = failedId;
-                DataHelper.AddConvertFailedObject(long.Parse(failedId));
+                if (failedId != null)
+                    DataHelper.AddConvertFailedObject(long.Parse(failedId));
                 Utility.ShowError(e);
             }
             finally
@@ -188,7 +189,7 @@ namespace InterOpVALMEVIO.CreateProject
                     // 删除原族实例，并获取镜像后生成的族实例
                     if (mirrorFamilyInstanceId != ElementId.InvalidElementId)
                     {
-                        using (Transaction trans = new Transaction(m_rvtDoc, "Remove old Family Instance"))
+                        using (SubTransaction trans = new SubTransaction(m_rvtDoc))
                         {
                             trans.Start();
                             m_rvtDoc.Delete(instance.Id);  // 删除镜像前的族实例
@@ -200,7 +201,7 @@ namespace InterOpVALMEVIO.CreateProject
 
                 if (instance != null)
                 {
-                    using (Transaction trans1 = new Transaction(m_rvtDoc, "Rotate Generic Family"))
+                    using (SubTransaction trans1 = new SubTransaction(m_rvtDoc))
                     {
                         trans1.Start();
                         InterOpVALMEVIO.Utility.RotateElement(m_rvtDoc, instance.Id, pointFamilyNode);
