@@ -1091,6 +1091,14 @@ namespace InterOpVALMEVIO
                 return ARDB.ElementId.InvalidElementId;
             }
 
+            // Inside an open transaction no other one can start, and DocumentChanged fires only
+            // when that one ends, so the copy's id is taken from MirrorElements.
+            if(rvtDoc.IsModifiable)
+            {
+                IList<ARDB.ElementId> lsMirroredId = ARDB.ElementTransformUtils.MirrorElements(rvtDoc, new List<ARDB.ElementId> { eleId }, plane, true);
+                return 0 < lsMirroredId.Count ? lsMirroredId[0] : ARDB.ElementId.InvalidElementId;
+            }
+
             #region 获取新建的元素的ID
             // This starts empty, so if no change event fires (for example after a rollback) the
             // count checks below fall through to InvalidElementId.

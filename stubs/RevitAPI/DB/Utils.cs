@@ -11,7 +11,9 @@ namespace Autodesk.Revit.DB
         public static void MoveElement(Document doc, ElementId id, XYZ v) { doc.GetElement(id).Apply(Transform.CreateTranslation(v)); }
         public static void RotateElement(Document doc, ElementId id, Line axis, double angle) { doc.GetElement(id).Apply(Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin)); }
         public static bool CanMirrorElement(Document doc, ElementId id) { return doc.GetElement(id) is FamilyInstance; }
-        public static void MirrorElement(Document doc, ElementId id, Plane plane)
+        public static void MirrorElement(Document doc, ElementId id, Plane plane) { MirrorElements(doc, new[] { id }, plane, true); }
+        public static IList<ElementId> MirrorElements(Document doc, ICollection<ElementId> ids, Plane plane, bool mirrorCopies) { return ids.Select(id => Mirror(doc, id, plane)).ToList(); }
+        static ElementId Mirror(Document doc, ElementId id, Plane plane)
         {
             if (!(doc.GetElement(id) is FamilyInstance fi)) throw new Autodesk.Revit.Exceptions.ArgumentException("The element cannot be mirrored.");
             XYZ n = plane.Normal;
@@ -22,6 +24,7 @@ namespace Autodesk.Revit.DB
             copy.Basis = fi.Basis;
             foreach (var p in fi.Params.Where(p => p.Getter == null)) { var q = copy.Params.FirstOrDefault(x => x.Id == p.Id); if (q != null) q.Value = p.Value; }
             copy.Apply(m);
+            return copy.Id;
         }
     }
 
