@@ -6,11 +6,14 @@ namespace InterOpVALMEVIO.CreateFamily
     public class CreateLevel
     {
         /// <summary>
-        /// Returns the first level found above zero elevation, or an invalid id if none.
+        /// Returns the highest level above zero elevation, as Utility.FindColumnLevel does, or an
+        /// invalid id if none.
         /// </summary>
         public static ElementId FindColumnLevel(Document rvtDoc)
         {
             var levelList = Utility.FindElement(rvtDoc, typeof(Level));
+            ElementId retId = ElementId.InvalidElementId;
+            double dTop = 1e-06;
             foreach (var lvl in levelList)
             {
                 Level level = lvl as Level;
@@ -19,12 +22,13 @@ namespace InterOpVALMEVIO.CreateFamily
                     continue;
                 }
                 // 1e-06 tolerance treats tiny positive elevations as ground.
-                if (level.Elevation > 1e-06)
+                if (level.Elevation > dTop)
                 {
-                    return level.Id;
+                    dTop = level.Elevation;
+                    retId = level.Id;
                 }
             }
-            return ElementId.InvalidElementId;
+            return retId;
         }
 
         /// <summary>
