@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using Revit = Autodesk.Revit.DB;
 using Autodesk.Revit.DB;//20150918
 using Autodesk.Revit.DB.Architecture;
@@ -32,10 +33,10 @@ namespace InterOpVALMEVIO
             centerPt = Utility.mmToFeet(Utility.String2Point(sCenter));
             xDirection = Utility.String2Point(sXDirection);
             yDirection = Utility.String2Point(sYDirection);
-            dRadiusX = Utility.mmToFeet(Double.Parse(sRadiusX));
-            dRadiusY = Utility.mmToFeet(Double.Parse(sRadiusY));
-            dStartAngle = Double.Parse(sStartAngle);
-            dEndAngle = Double.Parse(sEndAngle);
+            dRadiusX = Utility.mmToFeet(Double.Parse(sRadiusX, CultureInfo.InvariantCulture));
+            dRadiusY = Utility.mmToFeet(Double.Parse(sRadiusY, CultureInfo.InvariantCulture));
+            dStartAngle = Double.Parse(sStartAngle, CultureInfo.InvariantCulture);
+            dEndAngle = Double.Parse(sEndAngle, CultureInfo.InvariantCulture);
             // Reversed angles are swapped so that start <= end.
             if (dStartAngle > dEndAngle)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using System.Globalization;
 using Revit = Autodesk.Revit.DB;
 
 namespace InterOpVALMEVIO
@@ -26,16 +27,16 @@ namespace InterOpVALMEVIO
             if (curveNode == null) return;
             startPt = Utility.mmToFeet(Utility.String2Point(curveNode.Attributes["start"].Value));
             endPt = Utility.mmToFeet(Utility.String2Point(curveNode.Attributes["end"].Value));
-            Degree = (int)Double.Parse(curveNode.Attributes["degree"].Value);
+            Degree = (int)Double.Parse(curveNode.Attributes["degree"].Value, CultureInfo.InvariantCulture);
             isClosed = bool.Parse(curveNode.Attributes["closed"].Value);
             isRational = bool.Parse(curveNode.Attributes["rational"].Value);
             // 分号分隔的列表，格式与导出的 NurbSpline 相同
             XmlAttribute attr = curveNode.Attributes["ctrlPoints"];
             if (attr != null) CtrlPoints = attr.Value.Split(';').Select(s => Utility.mmToFeet(Utility.String2Point(s))).ToList();
             attr = curveNode.Attributes["weights"];
-            if (attr != null) Weights = attr.Value.Split(';').Select(s => Double.Parse(s)).ToList();
+            if (attr != null) Weights = attr.Value.Split(';').Select(s => Double.Parse(s, CultureInfo.InvariantCulture)).ToList();
             attr = curveNode.Attributes["knots"];
-            if (attr != null) Knots = attr.Value.Split(';').Select(s => Utility.mmToFeet(Double.Parse(s))).ToList();
+            if (attr != null) Knots = attr.Value.Split(';').Select(s => Utility.mmToFeet(Double.Parse(s, CultureInfo.InvariantCulture))).ToList();
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 using ARDB = Autodesk.Revit.DB;
 using ARDBE = Autodesk.Revit.DB.Events;
@@ -357,16 +358,15 @@ namespace InterOpVALMEVIO
         public static ARDB.XYZ String2Point(string sPoint)
         {
             // Expects exactly three comma-separated numbers, and any other count returns null.
-            // Parsing uses the current culture, so a decimal comma would break both the split and
-            // the parse.
+            // The numbers are read with a decimal point, whatever the current culture.
             string[] arrStrings = sPoint.Split(',');
             if(arrStrings.Length != 3)
                 return null;
 
             ARDB.XYZ retVal = new Autodesk.Revit.DB.XYZ(
-                double.Parse(arrStrings[0]),
-                double.Parse(arrStrings[1]),
-                double.Parse(arrStrings[2]));
+                double.Parse(arrStrings[0], CultureInfo.InvariantCulture),
+                double.Parse(arrStrings[1], CultureInfo.InvariantCulture),
+                double.Parse(arrStrings[2], CultureInfo.InvariantCulture));
 
             return retVal;
         }
@@ -1376,10 +1376,10 @@ namespace InterOpVALMEVIO
                 return null;
 
             Vector4d retVal = new Vector4d(
-                double.Parse(arrStrings[0]),
-                double.Parse(arrStrings[1]),
-                double.Parse(arrStrings[2]),
-                double.Parse(arrStrings[3]));
+                double.Parse(arrStrings[0], CultureInfo.InvariantCulture),
+                double.Parse(arrStrings[1], CultureInfo.InvariantCulture),
+                double.Parse(arrStrings[2], CultureInfo.InvariantCulture),
+                double.Parse(arrStrings[3], CultureInfo.InvariantCulture));
 
             return retVal;
         }
@@ -1393,8 +1393,8 @@ namespace InterOpVALMEVIO
                 return null;
 
             Vector2d retVal = new Vector2d(
-                double.Parse(arrStrings[0]),
-                double.Parse(arrStrings[1]));
+                double.Parse(arrStrings[0], CultureInfo.InvariantCulture),
+                double.Parse(arrStrings[1], CultureInfo.InvariantCulture));
 
             return retVal;
         }
