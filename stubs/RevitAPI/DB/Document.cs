@@ -174,7 +174,11 @@ namespace Autodesk.Revit.DB
         public Transaction(Document doc, string name) { this.doc = doc; Name = name; }
         public string Name { get; set; }
         int Scope { get { return this is TransactionGroup ? 0 : 1; } }
-        public TransactionStatus Start() { before = new SortedDictionary<int, Element>(doc.Elements); names = before.Values.ToDictionary(e => e, e => e.Name); doc.OpenScopes += Scope; return status = TransactionStatus.Started; }
+        public TransactionStatus Start()
+        {
+            if (GetType() == typeof(Transaction) && doc.OpenScopes > 0) throw new Autodesk.Revit.Exceptions.InvalidOperationException("Starting a new transaction is not permitted while another one is open.");
+            before = new SortedDictionary<int, Element>(doc.Elements); names = before.Values.ToDictionary(e => e, e => e.Name); doc.OpenScopes += Scope; return status = TransactionStatus.Started;
+        }
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Commit()
         {
