@@ -615,13 +615,13 @@ namespace InterOpVALMEVIO
                             retVal = para.Set(int.Parse(sValue));
                             break;
                         case (ARDB.ParameterType.Number):
-                            retVal = para.Set(double.Parse(sValue));
+                            retVal = para.Set(double.Parse(sValue, CultureInfo.InvariantCulture));
                             break;
                         // 以下类型的参数的单位为英尺
                         case ARDB.ParameterType.Length:
                             // Length values arrive in mm and are stored in feet. Example: "3048"
                             // is set as 10.
-                            retVal = para.Set(mmToFeet(double.Parse(sValue)));
+                            retVal = para.Set(mmToFeet(double.Parse(sValue, CultureInfo.InvariantCulture)));
                             break;
                         case ARDB.ParameterType.Text:
                         default:
@@ -1017,7 +1017,7 @@ namespace InterOpVALMEVIO
                 // The angle is passed as given in the XML, in radians.
                 ARDB.XYZ pt3 = new ARDB.XYZ(pt2.X, pt2.Y, pt2.Z + 100);
                 line = ARDB.Line.CreateBound(pt2, pt3);
-                ARDB.ElementTransformUtils.RotateElement(rvtDoc, eleId, line, double.Parse(zRotateAtrr.Value));
+                ARDB.ElementTransformUtils.RotateElement(rvtDoc, eleId, line, double.Parse(zRotateAtrr.Value, CultureInfo.InvariantCulture));
             }
 
             if(null != xRotateAtrr && null != originAttr)
@@ -1043,7 +1043,7 @@ namespace InterOpVALMEVIO
                 // runs along +Y.
                 ARDB.XYZ pt3 = new ARDB.XYZ(pt2.X + 100, pt2.Y, pt2.Z);
                 line = ARDB.Line.CreateBound(pt2, pt3);
-                ARDB.ElementTransformUtils.RotateElement(rvtDoc, eleId, line, double.Parse(xRotateAtrr.Value));
+                ARDB.ElementTransformUtils.RotateElement(rvtDoc, eleId, line, double.Parse(xRotateAtrr.Value, CultureInfo.InvariantCulture));
             }
 
 
@@ -1064,7 +1064,7 @@ namespace InterOpVALMEVIO
                 ARDB.XYZ pt2 = mmToFeet(pt);
                 ARDB.XYZ pt3 = new ARDB.XYZ(pt2.X, pt2.Y + 100, pt2.Z);
                 line = ARDB.Line.CreateBound(pt2, pt3);
-                ARDB.ElementTransformUtils.RotateElement(rvtDoc, eleId, line, double.Parse(yRotateAtrr.Value));
+                ARDB.ElementTransformUtils.RotateElement(rvtDoc, eleId, line, double.Parse(yRotateAtrr.Value, CultureInfo.InvariantCulture));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -150,8 +151,8 @@ namespace InterOpVALMEVIO.CreateFamily
             string sStartOffset = blendNode.Attributes["startOffset"].Value;
             string sEndOffset = blendNode.Attributes["endOffset"].Value;
             string sId = blendNode.Attributes["id"].Value;
-            double dStartOffset = double.Parse(sStartOffset);
-            double dEndOffset = double.Parse(sEndOffset);
+            double dStartOffset = double.Parse(sStartOffset, CultureInfo.InvariantCulture);
+            double dEndOffset = double.Parse(sEndOffset, CultureInfo.InvariantCulture);
             long lId = long.Parse(sId);
 
             // 转换融合体第一个为顶部轮廓线
@@ -306,7 +307,7 @@ namespace InterOpVALMEVIO.CreateFamily
             if (bTopSketch)
             {
                 string sEndOffset = profileNode.ParentNode.Attributes["endOffset"].Value;
-                dEndOffset = Utility.mmToFeet(double.Parse(sEndOffset));
+                dEndOffset = Utility.mmToFeet(double.Parse(sEndOffset, CultureInfo.InvariantCulture));
             }
             // Child nodes other than Line, Arc, Ellipse and Nurbs are skipped without any message.
             XmlNode curveNode = profileNode.FirstChild;

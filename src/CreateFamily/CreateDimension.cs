@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -1173,7 +1174,7 @@ namespace InterOpVALMEVIO.CreateFamily
 				if (radiusAtr == null)
 					return null;
 
-				double dRadius = Utility.mmToFeet(Double.Parse(dimensionNode.Attributes["radius"].Value));
+				double dRadius = Utility.mmToFeet(Double.Parse(dimensionNode.Attributes["radius"].Value, CultureInfo.InvariantCulture));
 
 				Element e = m_rvtDoc.GetElement(refArray.get_Item(0));
 
@@ -1640,7 +1641,7 @@ namespace InterOpVALMEVIO.CreateFamily
 				if (valueAtr == null)
 					return;
 
-				dWindowSillHeight = Utility.mmToFeet(Double.Parse(valueAtr.Value));
+				dWindowSillHeight = Utility.mmToFeet(Double.Parse(valueAtr.Value, CultureInfo.InvariantCulture));
 			}
 			
 			XYZ move = XYZ.BasisZ * dWindowSillHeight;

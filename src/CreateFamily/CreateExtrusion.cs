@@ -1,5 +1,6 @@
 using Autodesk.Revit.DB;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -40,8 +41,8 @@ namespace InterOpVALMEVIO.CreateFamily
                 string sketchPlaneId = extrusionNode.Attributes["sketchPlaneId"].Value;
                 XmlAttribute isVoid = extrusionNode.Attributes["isVoid"];
 
-                double start = System.Double.Parse(startOffset);
-                double end = System.Double.Parse(endOffset);
+                double start = System.Double.Parse(startOffset, CultureInfo.InvariantCulture);
+                double end = System.Double.Parse(endOffset, CultureInfo.InvariantCulture);
                 long id = System.Int64.Parse(extrusionId);
                 SketchPlane refPlane = null;
 

@@ -1,6 +1,7 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -67,7 +68,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     // in millimetres.
                     double start = refPlane.GetPlane().Origin.X;
                     // end - start is therefore -thickness: the floor hangs below its sketch plane.
-                    double end = start - System.Double.Parse(thickness);
+                    double end = start - System.Double.Parse(thickness, CultureInfo.InvariantCulture);
 
                     List<CurveGeometry> curveGeometryList = new List<CurveGeometry>();
                     CurveArrArray arrProfile = m_rvtApp.Create.NewCurveArrArray();

@@ -5,6 +5,7 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace InterOpVALMEVIO.CreateFamily
@@ -141,8 +142,8 @@ namespace InterOpVALMEVIO.CreateFamily
             string strAngle = MEPConnectorNode.Attributes["angle"].Value;
             // The angle is passed unconverted, while the diameter is converted from mm to feet,
             // Revit's internal length unit. For example, 25 mm becomes about 0.082 ft.
-            Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, double.Parse(strAngle));
-            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_DIAMETER, Utility.mmToFeet(double.Parse(strDiameter)));
+            Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, double.Parse(strAngle, CultureInfo.InvariantCulture));
+            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_DIAMETER, Utility.mmToFeet(double.Parse(strDiameter, CultureInfo.InvariantCulture)));
 
             // 设置关联属性.
             SetAssociateParameter(connector, MEPConnectorNode.Attributes["diameterParam"], BuiltInParameter.CONNECTOR_DIAMETER);
@@ -178,9 +179,9 @@ namespace InterOpVALMEVIO.CreateFamily
             string strAngle = MEPConnectorNode.Attributes["angle"].Value;
             // The tray width and height are converted from mm. For example, 200 mm becomes about
             // 0.656 ft.
-            Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, double.Parse(strAngle));
-            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_HEIGHT, Utility.mmToFeet(double.Parse(strHeight)));
-            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_WIDTH, Utility.mmToFeet(double.Parse(strWidth)));
+            Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, double.Parse(strAngle, CultureInfo.InvariantCulture));
+            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_HEIGHT, Utility.mmToFeet(double.Parse(strHeight, CultureInfo.InvariantCulture)));
+            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_WIDTH, Utility.mmToFeet(double.Parse(strWidth, CultureInfo.InvariantCulture)));
             
             // 设置关联属性.
             SetAssociateParameter(connector, MEPConnectorNode.Attributes["widthParam"], BuiltInParameter.CONNECTOR_WIDTH);
@@ -223,23 +224,23 @@ namespace InterOpVALMEVIO.CreateFamily
             {
                 string strWidth = MEPConnectorNode.Attributes["width"].Value;
                 string strHeight = MEPConnectorNode.Attributes["height"].Value;
-                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_WIDTH, Utility.mmToFeet(double.Parse(strWidth)));
-                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_HEIGHT, Utility.mmToFeet(double.Parse(strHeight)));
+                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_WIDTH, Utility.mmToFeet(double.Parse(strWidth, CultureInfo.InvariantCulture)));
+                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_HEIGHT, Utility.mmToFeet(double.Parse(strHeight, CultureInfo.InvariantCulture)));
                 SetAssociateParameter(connector, MEPConnectorNode.Attributes["widthParam"], BuiltInParameter.CONNECTOR_WIDTH);
                 SetAssociateParameter(connector, MEPConnectorNode.Attributes["heightParam"], BuiltInParameter.CONNECTOR_HEIGHT);
             }
             else if (ConnectorProfileType.Round == cpt)
             {
                 string strDiameter = MEPConnectorNode.Attributes["diameter"].Value;
-                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_DIAMETER, Utility.mmToFeet(double.Parse(strDiameter)));
+                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_DIAMETER, Utility.mmToFeet(double.Parse(strDiameter, CultureInfo.InvariantCulture)));
                 SetAssociateParameter(connector, MEPConnectorNode.Attributes["diameterParam"], BuiltInParameter.CONNECTOR_DIAMETER);
             }
             else if (ConnectorProfileType.Oval == cpt)
             {
                 string strWidth = MEPConnectorNode.Attributes["width"].Value;
                 string strHeight = MEPConnectorNode.Attributes["height"].Value;
-                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_WIDTH, Utility.mmToFeet(double.Parse(strWidth)));
-                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_HEIGHT, Utility.mmToFeet(double.Parse(strHeight)));
+                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_WIDTH, Utility.mmToFeet(double.Parse(strWidth, CultureInfo.InvariantCulture)));
+                Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_HEIGHT, Utility.mmToFeet(double.Parse(strHeight, CultureInfo.InvariantCulture)));
                 SetAssociateParameter(connector, MEPConnectorNode.Attributes["widthParam"], BuiltInParameter.CONNECTOR_WIDTH);
                 SetAssociateParameter(connector, MEPConnectorNode.Attributes["heightParam"], BuiltInParameter.CONNECTOR_HEIGHT);
             }
@@ -249,7 +250,7 @@ namespace InterOpVALMEVIO.CreateFamily
             if (DuctSystemType.Fitting == ost)
             {
                 string strAngle = MEPConnectorNode.Attributes["angle"].Value;
-                double angle = double.Parse(strAngle);
+                double angle = double.Parse(strAngle, CultureInfo.InvariantCulture);
                 if (Math.Abs(angle) > 0.000001)
                 {
                     Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, angle);
@@ -285,14 +286,14 @@ namespace InterOpVALMEVIO.CreateFamily
                 connector.FlipDirection();
             }
             string strDiameter = MEPConnectorNode.Attributes["diameter"].Value;
-            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_DIAMETER, Utility.mmToFeet(double.Parse(strDiameter)));
+            Utility.SetParameter(connector.Parameters, BuiltInParameter.CONNECTOR_DIAMETER, Utility.mmToFeet(double.Parse(strDiameter, CultureInfo.InvariantCulture)));
             SetAssociateParameter(connector, MEPConnectorNode.Attributes["diameterParam"], BuiltInParameter.CONNECTOR_DIAMETER);
             // As with ducts, the angle attribute is only read for Fitting pipe connectors. Here a
             // zero angle is written as well.
             if (PipeSystemType.Fitting == ost)
             {
                 string strAngle = MEPConnectorNode.Attributes["angle"].Value;
-                Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, double.Parse(strAngle));
+                Utility.SetParameter(connector.Parameters, BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM, double.Parse(strAngle, CultureInfo.InvariantCulture));
                 SetAssociateParameter(connector, MEPConnectorNode.Attributes["angleParam"], BuiltInParameter.RBS_FAMILY_CONNECTOR_ANGLE_PARAM);
             }
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 namespace InterOpVALMEVIO.CreateFamily
 {
     using System;
@@ -424,7 +425,7 @@ namespace InterOpVALMEVIO.CreateFamily
             {
                 // The wall thickness comes in millimetres and is converted to feet before it is
                 // applied. An empty value throws in double.Parse.
-                ModifyWallWidth(Utility.mmToFeet(double.Parse(sValue)));
+                ModifyWallWidth(Utility.mmToFeet(double.Parse(sValue, CultureInfo.InvariantCulture)));
             }
             else if (sBPName == "WindowSillHeightBuiltInParameter")
             {
@@ -458,7 +459,7 @@ namespace InterOpVALMEVIO.CreateFamily
             // 墙厚度.
             if (sBPName == "WallThicknessBuiltInParameter")
             {
-                ModifyWallWidth(Utility.mmToFeet(double.Parse(sValue)));
+                ModifyWallWidth(Utility.mmToFeet(double.Parse(sValue, CultureInfo.InvariantCulture)));
             }
             else
                 ConvertOneGenericParameter(
@@ -562,7 +563,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     Level level = m_rvtDoc.GetElement(elementId) as Level;
                     // double.Parse throws on an empty value, and the caller's catch then aborts
                     // the run.
-                    level.Elevation = Utility.mmToFeet(double.Parse(sValue));
+                    level.Elevation = Utility.mmToFeet(double.Parse(sValue, CultureInfo.InvariantCulture));
                     return;
                 }
                 else
@@ -748,7 +749,7 @@ namespace InterOpVALMEVIO.CreateFamily
                             sValue = attrValue.Value;
                         }
                         // 驱动参数的长度为：族类型中的长度值+400.
-                        sValue = (double.Parse(sValue) + dLenSub).ToString();
+                        sValue = (double.Parse(sValue, CultureInfo.InvariantCulture) + dLenSub).ToString(CultureInfo.InvariantCulture);
                         SetFamilyParameterValue(familyMgr, familyParameter, sValue);
                         // The rename happens after the value is set, so later types find the
                         // parameter by the source name through the fallback lookup above.
@@ -1079,7 +1080,7 @@ namespace InterOpVALMEVIO.CreateFamily
             switch (familyParameter.StorageType)
             {
                 case StorageType.Double:
-                    double dValue = double.Parse(sValue);
+                    double dValue = double.Parse(sValue, CultureInfo.InvariantCulture);
                     // Values come in millimetres. Only length-like parameter types are converted
                     // to feet, Revit's internal unit. Other doubles, such as angles or plain
                     // numbers, are passed through unchanged.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
@@ -88,7 +89,7 @@ namespace InterOpVALMEVIO.CreateFamily
                         XYZ circleNormal = Utility.String2Point(curveNode.Attributes["normal"].Value);
                         // The radius attribute is used directly as the arc radius despite the
                         // variable name.
-                        double circleDiameter = Utility.mmToFeet(double.Parse(curveNode.Attributes["radius"].Value));
+                        double circleDiameter = Utility.mmToFeet(double.Parse(curveNode.Attributes["radius"].Value, CultureInfo.InvariantCulture));
 
                         Autodesk.Revit.DB.Plane plane = Utility.NewPlane(m_rvtApp, circleNormal, circleCenter);
                         Autodesk.Revit.DB.Arc circle = Autodesk.Revit.DB.Arc.Create(plane, circleDiameter, 0, 2 * Math.PI);

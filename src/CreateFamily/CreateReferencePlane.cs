@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -863,7 +864,7 @@ namespace InterOpVALMEVIO.CreateFamily
             if (null == valueAttr)
                 return;
 
-            double width = double.Parse(valueAttr.Value);
+            double width = double.Parse(valueAttr.Value, CultureInfo.InvariantCulture);
 
             XYZ movePlane1 = null;
             XYZ movePlane2 = null;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -79,7 +80,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 Line axis = Line.CreateBound(lineAxis.startPt, lineAxis.endPt);
                 // Angles are passed straight from the XML without unit conversion, so they must
                 // already be in the unit NewRevolution expects.
-                Revolution rvtNewRevoluion = m_rvtDoc.FamilyCreate.NewRevolution(isSolid, arrProfile, sketchPlane, axis, double.Parse(sStartAngle), double.Parse(sEndAngle));
+                Revolution rvtNewRevoluion = m_rvtDoc.FamilyCreate.NewRevolution(isSolid, arrProfile, sketchPlane, axis, double.Parse(sStartAngle, CultureInfo.InvariantCulture), double.Parse(sEndAngle, CultureInfo.InvariantCulture));
 
                 // Registering the id before material and parameter setup lets other forms use this
                 // element as a work plane; a duplicate id throws from Dictionary.Add.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -32,8 +33,8 @@ namespace InterOpVALMEVIO.CreateFamily
 
                 XmlAttribute indAttIsVoid = slopedExtrusionNode.Attributes["isVoid"];
 
-                double start = double.Parse(startOffset);
-                double end = double.Parse(endOffset);
+                double start = double.Parse(startOffset, CultureInfo.InvariantCulture);
+                double end = double.Parse(endOffset, CultureInfo.InvariantCulture);
                 long iId = long.Parse(id);
 
                 SketchPlane sketchPlane = null;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
@@ -252,13 +253,13 @@ namespace InterOpVALMEVIO.CreateProject
             if (startOffSet != null)
             {
                 Utility.SetParameter(cuInstance.Parameters, (BuiltInParameter)BeamStartOffsetParam,
-                    Utility.mmToFeet(double.Parse(startOffSet.Value)));
+                    Utility.mmToFeet(double.Parse(startOffSet.Value, CultureInfo.InvariantCulture)));
             }
 
             if (endOffSet != null)
             {
                 Utility.SetParameter(cuInstance.Parameters, (BuiltInParameter)BeamEndOffsetParam,
-                    Utility.mmToFeet(double.Parse(endOffSet.Value)));
+                    Utility.mmToFeet(double.Parse(endOffSet.Value, CultureInfo.InvariantCulture)));
             }
 
             //设置Y、Z向偏移量为0

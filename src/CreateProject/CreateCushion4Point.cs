@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 using System.Xml;
@@ -183,8 +184,8 @@ namespace InterOpVALMEVIO.CreateProject
             XYZ pt = Utility.String2Point(sOrigin);
             double dStartOffSet = 0;
             double dEndOffSet = 0;
-            if (startOffSetAtt != null) dStartOffSet = double.Parse(startOffSetAtt.Value);
-            if (endOffSetAtt != null) dEndOffSet = double.Parse(endOffSetAtt.Value);
+            if (startOffSetAtt != null) dStartOffSet = double.Parse(startOffSetAtt.Value, CultureInfo.InvariantCulture);
+            if (endOffSetAtt != null) dEndOffSet = double.Parse(endOffSetAtt.Value, CultureInfo.InvariantCulture);
 
             Level lev = CreateLevel.GetLevel(m_rvtDoc, pointFamilyNode);
             // The subtraction and the height are skipped when lev is null.
@@ -250,7 +251,7 @@ namespace InterOpVALMEVIO.CreateProject
                     continue;
                 }
 
-                dHeight = double.Parse(paramNode.Attributes["value"].Value);
+                dHeight = double.Parse(paramNode.Attributes["value"].Value, CultureInfo.InvariantCulture);
                 break;
             }
             dEndOffSet = dHeight - dStartOffSet;

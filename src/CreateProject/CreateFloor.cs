@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -162,7 +163,7 @@ namespace InterOpVALMEVIO.CreateProject
                 {
                     // startOffSet is given in millimetres; for example, 150 mm converts to about
                     // 0.492 ft.
-                    Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, Utility.mmToFeet(Double.Parse(attrStartOffSet.Value)));
+                    Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, Utility.mmToFeet(Double.Parse(attrStartOffSet.Value, CultureInfo.InvariantCulture)));
                 }
                 else
                 {
@@ -207,7 +208,7 @@ namespace InterOpVALMEVIO.CreateProject
                 {
                     continue;
                 }
-                dictfName_thickness.Add(fName, Double.Parse(sThickness));
+                dictfName_thickness.Add(fName, Double.Parse(sThickness, CultureInfo.InvariantCulture));
             }
             #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Autodesk.Revit.DB;
 using System.Xml;
 using Autodesk.Revit.DB.Structure;
@@ -169,8 +170,8 @@ namespace InterOpVALMEVIO.CreateProject
             double dStartOffSetValue = 0;
             double dEndOffSetValue = 0;
 
-            if (startOffsetValue != null) dStartOffSetValue = Double.Parse(startOffsetValue.Value);
-            if (endOffsetValue != null) dEndOffSetValue = Double.Parse(endOffsetValue.Value);
+            if (startOffsetValue != null) dStartOffSetValue = Double.Parse(startOffsetValue.Value, CultureInfo.InvariantCulture);
+            if (endOffsetValue != null) dEndOffSetValue = Double.Parse(endOffsetValue.Value, CultureInfo.InvariantCulture);
             #endregion
 
             // 确定标高
@@ -236,7 +237,7 @@ namespace InterOpVALMEVIO.CreateProject
                 {
                     continue;
                 }
-                height = Double.Parse(paramNode.Attributes["value"].Value);
+                height = Double.Parse(paramNode.Attributes["value"].Value, CultureInfo.InvariantCulture);
 
                 break;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using System.Xml;
@@ -64,7 +65,7 @@ namespace InterOpVALMEVIO.CreateProject
                     string idString = curNode.Attributes["id"].Value;
                     string strHeight = curNode.Attributes["height"].Value;
                     long id = long.Parse(idString);
-                    double elevation = Double.Parse(strHeight);
+                    double elevation = Double.Parse(strHeight, CultureInfo.InvariantCulture);
                     //如果已经存在则修改标高位置
                     if (DataHelper.GetInstance().LevelId.ContainsKey(id))
                     {

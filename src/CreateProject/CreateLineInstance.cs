@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Autodesk.Revit.DB;
 using System.Xml;
 using Autodesk.Revit.DB.Structure;
@@ -229,7 +230,7 @@ namespace InterOpVALMEVIO.CreateProject
             XmlAttribute startOffSetAttr = xmlNode.Attributes["startOffSet"];
             if (startOffSetAttr != null)
             {
-                Utility.SetParameter(parameterSet, (BuiltInParameter)(-1001364), Utility.mmToFeet(double.Parse(startOffSetAttr.Value)));
+                Utility.SetParameter(parameterSet, (BuiltInParameter)(-1001364), Utility.mmToFeet(double.Parse(startOffSetAttr.Value, CultureInfo.InvariantCulture)));
             }
             else
             {

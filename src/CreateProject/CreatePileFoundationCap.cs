@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
@@ -176,9 +177,9 @@ namespace InterOpVALMEVIO.CreateProject
                 double dEndOffSet = 0;
 
                 if (startOffSetAttribute != null)
-                    dStartOffSet = double.Parse(startOffSetAttribute.Value);
+                    dStartOffSet = double.Parse(startOffSetAttribute.Value, CultureInfo.InvariantCulture);
                 if (endOffSetAttribute != null)
-                    dEndOffSet = double.Parse(endOffSetAttribute.Value);
+                    dEndOffSet = double.Parse(endOffSetAttribute.Value, CultureInfo.InvariantCulture);
 
                 Level baseLevel = CreateLevel.GetLevel(m_rvtDoc, pileFoundationCapNode);
                 if (baseLevel == null) return false;
@@ -280,7 +281,7 @@ namespace InterOpVALMEVIO.CreateProject
                 // The Param name is matched ignoring case; if there is no match, height stays 0.
                 if (0 != string.Compare(name, "高度", true))
                     continue;
-                height = double.Parse(paraNode.Attributes["value"].Value);
+                height = double.Parse(paraNode.Attributes["value"].Value, CultureInfo.InvariantCulture);
                 break;
             }
 

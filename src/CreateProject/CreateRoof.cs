@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -184,7 +185,7 @@ namespace InterOpVALMEVIO.CreateProject
 
                 // The thickness is in millimetres, and double.Parse throws on text that is not a
                 // number.
-                dictThickness.Add(newTypeName, double.Parse(thickness));
+                dictThickness.Add(newTypeName, double.Parse(thickness, CultureInfo.InvariantCulture));
             }
 
             // 获取基础RoofType ID
@@ -276,8 +277,8 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 SlopeData curSlopeData;
                 curSlopeData.isDefSlope = bool.Parse(curCurveNode.Attributes["isDefineSlope"].Value);
-                curSlopeData.dSlopeAngle = double.Parse(curCurveNode.Attributes["slopeAngle"].Value);
-                curSlopeData.dOffset = double.Parse(curCurveNode.Attributes["profileCurveOffset"].Value);
+                curSlopeData.dSlopeAngle = double.Parse(curCurveNode.Attributes["slopeAngle"].Value, CultureInfo.InvariantCulture);
+                curSlopeData.dOffset = double.Parse(curCurveNode.Attributes["profileCurveOffset"].Value, CultureInfo.InvariantCulture);
                 string sId = curCurveNode.Attributes["id"].Value;
                 mapSlopeData[sId] = curSlopeData;
             }
@@ -305,7 +306,7 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 SlopeData curSlopeData;
                 curSlopeData.isDefSlope = true;
-                curSlopeData.dSlopeAngle = double.Parse(curSlopeNode.Attributes["slopeAngle"].Value);
+                curSlopeData.dSlopeAngle = double.Parse(curSlopeNode.Attributes["slopeAngle"].Value, CultureInfo.InvariantCulture);
                 curSlopeData.dOffset = 0.0;
                 string sId = curSlopeNode.Attributes["id"].Value;
                 // Slope lines with no relation entry are ignored. A mapped slope line replaces the
@@ -403,7 +404,7 @@ namespace InterOpVALMEVIO.CreateProject
             if (startOffSet != null)
             {
                 Utility.SetParameter(footRoof.Parameters, BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM,
-                    Utility.mmToFeet((double.Parse(startOffSet.Value))));
+                    Utility.mmToFeet((double.Parse(startOffSet.Value, CultureInfo.InvariantCulture))));
             }
             else
             {

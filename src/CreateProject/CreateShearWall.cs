@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
@@ -173,7 +174,7 @@ namespace InterOpVALMEVIO.CreateProject
             long lLvlId = long.Parse(sLvlId);
             Level baseLevel = m_rvtDoc.GetElement(DataHelper.GetInstance().LevelId[lLvlId]) as Level;
 
-            double thickness = double.Parse(sThickness);
+            double thickness = double.Parse(sThickness, CultureInfo.InvariantCulture);
 
             Curve wallLocationCurve = null;
             if (midNode == null)
@@ -200,14 +201,14 @@ namespace InterOpVALMEVIO.CreateProject
             if (startOffSetNode != null)
             {
                 Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_BASE_OFFSET,
-                    Utility.mmToFeet((double.Parse(startOffSetNode.Value))));
+                    Utility.mmToFeet((double.Parse(startOffSetNode.Value, CultureInfo.InvariantCulture))));
             }
 
 
             if (endOffSetNode != null && topLvlOrHeight != null)
             {
                 Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_TOP_OFFSET,
-                    Utility.mmToFeet((double.Parse(endOffSetNode.Value))));
+                    Utility.mmToFeet((double.Parse(endOffSetNode.Value, CultureInfo.InvariantCulture))));
             }
 
             // 需要替换掉通配符。

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Autodesk.Revit.ApplicationServices;
@@ -210,13 +211,13 @@ namespace InterOpVALMEVIO.CreateProject
             if(startOffSet != null)
             {
                 Utility.SetParameter(beamIns.Parameters, BuiltInParameter.SCHEDULE_BASE_LEVEL_OFFSET_PARAM,
-                   Utility.mmToFeet((double.Parse(startOffSet.Value))));
+                   Utility.mmToFeet((double.Parse(startOffSet.Value, CultureInfo.InvariantCulture))));
             }
 
             if(endOffSet != null)
             {
                 Utility.SetParameter(beamIns.Parameters, BuiltInParameter.SCHEDULE_TOP_LEVEL_OFFSET_PARAM,
-                  Utility.mmToFeet((double.Parse(endOffSet.Value))));
+                  Utility.mmToFeet((double.Parse(endOffSet.Value, CultureInfo.InvariantCulture))));
             }
             Utility.SetInstanceParameter(beamIns, beamNode);
             return true;

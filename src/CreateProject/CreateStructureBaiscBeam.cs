@@ -5,6 +5,7 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
 namespace InterOpVALMEVIO.CreateProject
@@ -141,11 +142,11 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 // Offsets are given in millimetres and converted to feet, for example 300 mm
                 // becomes about 0.984 ft, set relative to the level.
-                Utility.SetParameter(beam.Parameters, BuiltInParameter.STRUCTURAL_BEAM_END0_ELEVATION, Utility.mmToFeet( double.Parse(startOffSetAttr.Value)));
+                Utility.SetParameter(beam.Parameters, BuiltInParameter.STRUCTURAL_BEAM_END0_ELEVATION, Utility.mmToFeet( double.Parse(startOffSetAttr.Value, CultureInfo.InvariantCulture)));
             }
             if (endOffSetAttr != null)
             {
-                Utility.SetParameter(beam.Parameters, BuiltInParameter.STRUCTURAL_BEAM_END1_ELEVATION, Utility.mmToFeet(double.Parse(endOffSetAttr.Value)));
+                Utility.SetParameter(beam.Parameters, BuiltInParameter.STRUCTURAL_BEAM_END1_ELEVATION, Utility.mmToFeet(double.Parse(endOffSetAttr.Value, CultureInfo.InvariantCulture)));
             }
 
             // Z justification is forced to 0 so the beam's vertical position follows this value

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -96,7 +97,7 @@ namespace InterOpVALMEVIO.CreateProject
                             floorId = floor.Id;
                             if (startOffSet != null)
                             {
-                                Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, Utility.mmToFeet(double.Parse(startOffSet.Value)));
+                                Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, Utility.mmToFeet(double.Parse(startOffSet.Value, CultureInfo.InvariantCulture)));
                             }
                             else
                             {
@@ -127,16 +128,16 @@ namespace InterOpVALMEVIO.CreateProject
 
                 XmlNode lineNode = slopeLine.SelectSingleNode("Line");
                 LineGeometry lineGeo = new LineGeometry(lineNode);
-                double angle = double.Parse(lineNode.Attributes["slopeAngle"].Value);
+                double angle = double.Parse(lineNode.Attributes["slopeAngle"].Value, CultureInfo.InvariantCulture);
                 // Slope start and end offsets are in millimetres and are converted to feet only
                 // when written. A value of 0 or below leaves Revit's default.
-                double startOffSetSlope = double.Parse(lineNode.Attributes["startOffset"].Value);
+                double startOffSetSlope = double.Parse(lineNode.Attributes["startOffset"].Value, CultureInfo.InvariantCulture);
                 string defType = lineNode.Attributes["defType"].Value;
                 double dEndOffset = 0;
                 XmlAttribute endOffset = lineNode.Attributes["endOffset"];
                 if (endOffset != null)
                 {
-                    dEndOffset = double.Parse(endOffset.Value);
+                    dEndOffset = double.Parse(endOffset.Value, CultureInfo.InvariantCulture);
                 }
                 Floor floor = null;
                 foreach (XmlNode profileNode in floorNode.SelectNodes("Profile"))
@@ -176,7 +177,7 @@ namespace InterOpVALMEVIO.CreateProject
                             floorId = floor.Id;
                             if (startOffSet != null)
                             {
-                                Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, Utility.mmToFeet(double.Parse(startOffSet.Value)));
+                                Utility.SetParameter(floor.Parameters, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, Utility.mmToFeet(double.Parse(startOffSet.Value, CultureInfo.InvariantCulture)));
                             }
                             else
                             {
@@ -387,7 +388,7 @@ namespace InterOpVALMEVIO.CreateProject
                 var strThickness = thickness.Value;
                 if (dictFloorTyps.ContainsKey(newTypeName))
                     continue;
-                dictFloorTyps.Add(newTypeName, double.Parse(strThickness));
+                dictFloorTyps.Add(newTypeName, double.Parse(strThickness, CultureInfo.InvariantCulture));
             }
             ElementId typeId = ElementId.InvalidElementId;
             string newName = ConvertFamilyName(nodeName);

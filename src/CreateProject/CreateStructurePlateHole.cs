@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using System.Windows.Forms;
@@ -157,7 +158,7 @@ namespace InterOpVALMEVIO.CreateProject
                     }
                     // The host must already have been converted, because its Revit id is found
                     // through the id map that earlier steps fill.
-                    ElementId hostId = FindElementId(double.Parse(holeNode.Attributes["hostId"].Value));
+                    ElementId hostId = FindElementId(double.Parse(holeNode.Attributes["hostId"].Value, CultureInfo.InvariantCulture));
                     if (hostId == ElementId.InvalidElementId)
                     {
                         return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Autodesk.Revit.DB;
@@ -136,7 +137,7 @@ namespace InterOpVALMEVIO.CreateProject
                 string sTypeName = wallNode.Attributes["type"].Value;
                 string sThickness = wallNode.Attributes["thickness"].Value;
                 long baseLevelId = long.Parse(sLevelId);
-                double dThickness = double.Parse(sThickness);
+                double dThickness = double.Parse(sThickness, CultureInfo.InvariantCulture);
                 XYZ p1 = Utility.String2Point(wallNode.Attributes["start"].Value);
                 XYZ p2 = Utility.String2Point(wallNode.Attributes["end"].Value);
 
@@ -239,11 +240,11 @@ namespace InterOpVALMEVIO.CreateProject
                 string sName = paramNode.Attributes["name"].Value;
                 if ("StartBottomHeight" == sName)
                 {
-                    dStartBottomHeight = double.Parse(paramNode.Attributes["value"].Value);
+                    dStartBottomHeight = double.Parse(paramNode.Attributes["value"].Value, CultureInfo.InvariantCulture);
                 }
                 else if ("EndBottomHeight" == sName)
                 {
-                    dEndBottomHeight = double.Parse(paramNode.Attributes["value"].Value);
+                    dEndBottomHeight = double.Parse(paramNode.Attributes["value"].Value, CultureInfo.InvariantCulture);
                 }
                 if (dStartBottomHeight > double.MinValue && dEndBottomHeight > double.MinValue)
                 {
@@ -283,19 +284,19 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 XmlNode node = getChildNodeByNameAttribute(wallNode, "Param", "StartTopHeight");
                 string sStartY = node.Attributes["value"].Value;
-                double dOffsetStartY = Double.Parse(sStartY);
+                double dOffsetStartY = Double.Parse(sStartY, CultureInfo.InvariantCulture);
 
                 XmlNode node2 = getChildNodeByNameAttribute(wallNode, "Param", "EndTopHeight");
                 string sEndY = node2.Attributes["value"].Value;
-                double dOffsetEndY = Double.Parse(sEndY);
+                double dOffsetEndY = Double.Parse(sEndY, CultureInfo.InvariantCulture);
                 double dOffsetMaxY = dOffsetStartY > dOffsetEndY ? dOffsetStartY : dOffsetEndY;
 
                 XmlNode node3 = getChildNodeByNameAttribute(wallNode, "Param", "StartBottomHeight");
                 string sStartY3 = node3.Attributes["value"].Value;
-                double dOffsetStartY3 = Double.Parse(sStartY3);
+                double dOffsetStartY3 = Double.Parse(sStartY3, CultureInfo.InvariantCulture);
                 XmlNode node4 = getChildNodeByNameAttribute(wallNode, "Param", "EndBottomHeight");
                 string sEndY4 = node4.Attributes["value"].Value;
-                double dOffsetEndY4 = Double.Parse(sEndY4);
+                double dOffsetEndY4 = Double.Parse(sEndY4, CultureInfo.InvariantCulture);
                 double dOffsetMinY2 = dOffsetStartY3 < dOffsetEndY4 ? dOffsetStartY3 : dOffsetEndY4;
 
                 double dHeight = dOffsetMaxY - dOffsetMinY2;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using System.Windows.Forms;
@@ -64,7 +65,7 @@ namespace InterOpVALMEVIO.CreateProject
                 sWallTypeName = Utility.CheckTypeName(m_dictWallTypeName, m_listWallType, sWallTypeName);
                 if (dictWallTypeThickness.ContainsKey(sWallTypeName))
                     continue;
-                dictWallTypeThickness.Add(sWallTypeName, System.Double.Parse(sThickness));
+                dictWallTypeThickness.Add(sWallTypeName, System.Double.Parse(sThickness, CultureInfo.InvariantCulture));
             }
 
             //WallType类型
@@ -127,7 +128,7 @@ namespace InterOpVALMEVIO.CreateProject
             if (topLevelId == null)
             {
                 string sHeight = wallNode.Attributes["height"].Value;
-                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_USER_HEIGHT_PARAM, Utility.mmToFeet(Double.Parse(sHeight)));
+                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_USER_HEIGHT_PARAM, Utility.mmToFeet(Double.Parse(sHeight, CultureInfo.InvariantCulture)));
             }
             else
             {

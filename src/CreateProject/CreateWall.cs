@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit;
@@ -192,7 +193,7 @@ namespace InterOpVALMEVIO.CreateProject
             Curve curve = null;
 
             long lvlId = long.Parse(levelId);
-            double thick = null == thickness ? 0 : double.Parse(thickness);
+            double thick = null == thickness ? 0 : double.Parse(thickness, CultureInfo.InvariantCulture);
             
             // With no mid attribute the wall is straight; with one, the arc passes through start,
             // end and mid.
@@ -219,12 +220,12 @@ namespace InterOpVALMEVIO.CreateProject
             // latter only when a top level was given.
             if (null != startOffSet)
             {
-                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_BASE_OFFSET, Utility.mmToFeet(double.Parse(startOffSet.Value)));
+                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_BASE_OFFSET, Utility.mmToFeet(double.Parse(startOffSet.Value, CultureInfo.InvariantCulture)));
             }
 
             if (null != endOffSet && null != topLevelId)
             {
-                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_TOP_OFFSET, Utility.mmToFeet(double.Parse(endOffSet.Value)));
+                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_TOP_OFFSET, Utility.mmToFeet(double.Parse(endOffSet.Value, CultureInfo.InvariantCulture)));
             }
 
             // Types with no thickness were never added to the dictionary, so those walls keep the
@@ -276,7 +277,7 @@ namespace InterOpVALMEVIO.CreateProject
                 string thickness = wallNode.Attributes["thickness"].Value;
                 if (dictWallTypeAndThickness.ContainsKey(type))
                     continue;
-                dictWallTypeAndThickness.Add(type, double.Parse(thickness));
+                dictWallTypeAndThickness.Add(type, double.Parse(thickness, CultureInfo.InvariantCulture));
             }
             //2.拷贝一份模板的类型出来改
             ElementId wallTypeTempId = ElementId.InvalidElementId;
@@ -344,7 +345,7 @@ namespace InterOpVALMEVIO.CreateProject
                 // With no top level the unconnected height is set from the height attribute in
                 // millimetres; a missing height attribute throws.
                 string height = wallNode.Attributes["height"].Value;
-                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_USER_HEIGHT_PARAM, Utility.mmToFeet(double.Parse(height)));
+                Utility.SetParameter(wall.Parameters, BuiltInParameter.WALL_USER_HEIGHT_PARAM, Utility.mmToFeet(double.Parse(height, CultureInfo.InvariantCulture)));
             }
             else
             {
