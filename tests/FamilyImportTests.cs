@@ -34,8 +34,25 @@ namespace InterOpVALMEVIO.Tests
             return cmd.Execute(data, ref message, new ElementSet());
         }
 
-        [Fact]
-        public void FamilyXmlBuildsTypesParametersPlanesFormsAndDimension()
+        // The exchange file writes numbers with a decimal point, whatever the culture of the host.
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public void FamilyXmlBuildsTypesParametersPlanesFormsAndDimension(string culture)
+        {
+            System.Globalization.CultureInfo hostCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            try
+            {
+                BuildFamily();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = hostCulture;
+            }
+        }
+
+        void BuildFamily()
         {
             Document doc = NewFamilyDocument();
             var xml = new XmlDocument();
@@ -52,7 +69,9 @@ namespace InterOpVALMEVIO.Tests
             Assert.Equal(1500 / 304.8, large.AsDouble(width).Value, 6);
             Assert.Equal(2000 / 304.8, small.AsDouble(height).Value, 6);
             Assert.Equal("Width * 2", height.Formula);
+            Assert.Equal(Math.PI, small.AsDouble(fm.get_Parameter("Sweep Angle")).Value, 6);
             Material concrete = All<Material>(doc).Single(m => m.Name == "Concrete");
+            Assert.Equal(127, concrete.Color.Red);
             Assert.Equal(concrete.Id, small.AsElementId(fm.get_Parameter("Mat")));
 
             // The built-in center plane of the XML is the template's own; only "Right" is new.
