@@ -30,6 +30,7 @@ namespace InterOpVALMEVIO.Tests
         [Theory]
         [InlineData("(a + b))", false, false)]
         [InlineData("if(a > 1, if(b > 1, 1, 2), 3)", true, true)]
+        [InlineData("and(if(a > 1, 1, 0), if(b > 1, 1, 0))", true, false)]
         public void ErrorPaths(string sFormula, bool bValid, bool bNestIf)
         {
             ExprParser parser = Parse(sFormula);

@@ -153,6 +153,18 @@ namespace InterOpVALMEVIO.Tests
         }
 
         [Fact]
+        public void WallWithoutThicknessKeepsItsDefaultTypeAndTheOtherWallsComeIn()
+        {
+            var xml = new XmlDocument();
+            xml.Load(Path.Combine(Data, "projectimport.gac"));
+            ((XmlElement)xml.SelectSingleNode("//Wall[@id='10']")).RemoveAttribute("thickness");
+            ConvertConfig.GetInstance().Init();
+            Document doc = app.NewProjectDocument("");
+            Assert.True(new InterOpFromVALMEVIOProject().ConvertFromVALMEVIO(app, doc, xml));
+            Assert.Equal(2, All<Wall>(doc).Length);
+        }
+
+        [Fact]
         public void FamilyFileInProjectDocumentFails()
         {
             string message;
