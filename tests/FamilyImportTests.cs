@@ -88,6 +88,17 @@ namespace InterOpVALMEVIO.Tests
         }
 
         [Fact]
+        public void OneRequestedTypeGetsItsFormulasWhereverItStands()
+        {
+            Document doc = NewFamilyDocument();
+            var xml = new XmlDocument();
+            xml.Load(Path.Combine(Data, "family.gac"));
+            ConvertConfig.GetInstance().Init();
+            Assert.True(new InterOpFromVALMEVIOFamily().ConvertFromVALMEVIO4Geometry(app, doc, xml, "Large"));
+            Assert.Equal("Width * 2", doc.FamilyManager.get_Parameter("Height").Formula);
+        }
+
+        [Fact]
         public void ProjectFileInFamilyDocumentFails()
         {
             Document doc = NewFamilyDocument();
