@@ -569,7 +569,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 else
                 {
                     // Section width and height map onto the template's own parameters "宽度" and
-                    // "深度". These are renamed to the source name at step 556, so later types reach
+                    // "深度". These are renamed to the source name once their value is set, so later types reach
                     // them through the fallback lookup by the node name.
                     if ("RectSectionWidthBuiltInParameter" == sBPName)
                     {

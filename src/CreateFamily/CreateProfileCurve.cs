@@ -36,7 +36,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     }
                     // A line of 0.75 mm or less is not created. Its start point is remembered, and
                     // the next line or arc is stretched back to it to close the gap.
-                    if (Utility.FeetTomm(lineGeometry.startPt.DistanceTo(lineGeometry.endPt)) <= 0.75)//mantis 46663 短曲线线段跳过不进行转化，导致族生成失败
+                    if (Utility.FeetTomm(lineGeometry.startPt.DistanceTo(lineGeometry.endPt)) <= 0.75)//短曲线线段跳过不进行转化，导致族生成失败
                     {
                         isDashed = true;
                         // Keeps the start of the skipped segment. If several short segments come
@@ -155,7 +155,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 if (name == "Line")
                 {
                     LineGeometry lineGeometry = new LineGeometry(curveNode);
-                    //mantis 46663 短曲线线段跳过不进行转化，导致族被分割后，原本对齐的两条短线变成了3条长线（连接线不转化），从而导致族生成失败。
+                    //短曲线线段跳过不进行转化，导致族被分割后，原本对齐的两条短线变成了3条长线（连接线不转化），从而导致族生成失败。
                     if (Utility.FeetTomm(lineGeometry.startPt.DistanceTo(lineGeometry.endPt)) <= 0.75)
                     {
                         return false;
@@ -275,7 +275,7 @@ namespace InterOpVALMEVIO.CreateFamily
                     // Requires curve.Reference to resolve to an element in rvtDoc; otherwise
                     // GetElement returns null and the .Id access throws.
                     ElementId id = rvtDoc.GetElement(curve.Reference).Id;
-                    //mantis43922 对动作库导出的模型文件转换稍微复杂的模型时转出的族报错，调试发现是由于回退导致映射表的长度小于线段数目，因此创建回退族后，需要将之前的映射关系去退ing
+                    //对动作库导出的模型文件转换稍微复杂的模型时转出的族报错，调试发现是由于回退导致映射表的长度小于线段数目，因此创建回退族后，需要将之前的映射关系去退ing
                     if (!DataHelper.GetInstance().CurveId.ContainsKey(lsCurveGeometry[i].curveId))
                     {
                         DataHelper.GetInstance().CurveId.Add(lsCurveGeometry[i].curveId, id);
