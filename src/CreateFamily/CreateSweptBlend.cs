@@ -100,8 +100,8 @@ namespace InterOpVALMEVIO.CreateFamily
 
                 SweptBlend sweptBlend = ConvertOneSweptBlend(sweptBlendNode, i, isSolid);
 
-                // ConvertOneSweptBlend can return null, and the null would then be appended to the
-                // combination array.
+                // ConvertOneSweptBlend can return null. Such a swept blend is skipped and not appended.
+                if (null == sweptBlend) continue;
                 combinableElementArray.Append(sweptBlend);
 
                 // 用实体创建构件的材料
