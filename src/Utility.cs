@@ -355,6 +355,19 @@ namespace InterOpVALMEVIO
             return string.Format("{0},{1},{2}", point.X, point.Y, point.Z);
         }
 
+        /// <summary>
+        /// Scales every layer of the structure in proportion, so that the layers add up to dWidth
+        /// (in feet); a membrane layer of width 0 stays 0.
+        /// </summary>
+        public static void ScaleLayerWidths(ARDB.CompoundStructure structure, double dWidth)
+        {
+            double totalWidth = structure.GetWidth();
+            for(int i = 0; i < structure.LayerCount; i++)
+            {
+                structure.SetLayerWidth(i, structure.GetLayerWidth(i) * dWidth / totalWidth);
+            }
+        }
+
         public static ARDB.XYZ String2Point(string sPoint)
         {
             // Expects exactly three comma-separated numbers, and any other count returns null.

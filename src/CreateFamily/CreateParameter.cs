@@ -838,11 +838,7 @@ namespace InterOpVALMEVIO.CreateFamily
                 CompoundStructure compoundStructure = wall.WallType.GetCompoundStructure();
                 // The layers of the first wall's type are scaled in proportion, so their total is
                 // the width.
-                double totalWidth = compoundStructure.GetWidth();
-                for (int i = 0; i < compoundStructure.LayerCount; i++)
-                {
-                    compoundStructure.SetLayerWidth(i, compoundStructure.GetLayerWidth(i) * dWallWidth / totalWidth);
-                }
+                Utility.ScaleLayerWidths(compoundStructure, dWallWidth);
 
                 wall.WallType.SetCompoundStructure(compoundStructure);
                 // Regenerate applies the new compound structure before later steps read geometry.

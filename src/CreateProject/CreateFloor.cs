@@ -258,11 +258,7 @@ namespace InterOpVALMEVIO.CreateProject
                 CompoundStructure structure = floorType.GetCompoundStructure();
                 // Each layer is scaled in proportion, so the total equals the source thickness;
                 // for example, 2 equal layers at 120 mm total give 60 mm each.
-                double totalWidth = structure.GetWidth();
-                for (int i = 0; i < structure.LayerCount; ++i)
-                {
-                    structure.SetLayerWidth(i, structure.GetLayerWidth(i) * Utility.mmToFeet(pair.Value) / totalWidth);
-                }
+                Utility.ScaleLayerWidths(structure, Utility.mmToFeet(pair.Value));
                 floorType.SetCompoundStructure(structure);
 
                 dictFloorType.Add(pair.Key, floorType.Id);//记录FloorType名称及Id

@@ -230,12 +230,8 @@ namespace InterOpVALMEVIO.CreateProject
                 }
                 
                 CompoundStructure curStructure = roofType.GetCompoundStructure();
-                double totalWidth = curStructure.GetWidth();
-                for (int i = 0; i < curStructure.LayerCount; i++)
-                {
-                    // Layers are scaled so that the whole structure is as thick as the XML value.
-                    curStructure.SetLayerWidth(i, curStructure.GetLayerWidth(i) * Utility.mmToFeet(curThickness.Value) / totalWidth);
-                }
+                // Layers are scaled so that the whole structure is as thick as the XML value.
+                Utility.ScaleLayerWidths(curStructure, Utility.mmToFeet(curThickness.Value));
                 roofType.SetCompoundStructure(curStructure);
 
                 // Add throws if the key is present already. This holds here because keys come from

@@ -435,11 +435,7 @@ namespace InterOpVALMEVIO.CreateProject
                 }
                     var _CompoundStructure = nType.GetCompoundStructure();
                 // Each layer is scaled in proportion, so the total equals the source thickness.
-                double totalWidth = _CompoundStructure.GetWidth();
-                for (int i = 0; i < _CompoundStructure.LayerCount; i++)
-                {
-                    _CompoundStructure.SetLayerWidth(i, _CompoundStructure.GetLayerWidth(i) * Utility.mmToFeet(item.Value) / totalWidth);
-                }
+                Utility.ScaleLayerWidths(_CompoundStructure, Utility.mmToFeet(item.Value));
                 nType.SetCompoundStructure(_CompoundStructure);
                 dictFloorType.Add(item.Key, nType.Id);
             }

@@ -113,11 +113,7 @@ namespace InterOpVALMEVIO.CreateProject
                 }
                 CompoundStructure structure = wallType.GetCompoundStructure();
                 // Layers are scaled in proportion so that their total matches the node's value.
-                double totalWidth = structure.GetWidth();
-                for (int i = 0; i < structure.LayerCount; i++)
-                {
-                    structure.SetLayerWidth(i, structure.GetLayerWidth(i) * Utility.mmToFeet(wallTypeName.Value) / totalWidth);
-                }
+                Utility.ScaleLayerWidths(structure, Utility.mmToFeet(wallTypeName.Value));
                 wallType.SetCompoundStructure(structure);
                 dictWallType.Add(wallTypeName.Key, wallType.Id);
             }

@@ -325,11 +325,7 @@ namespace InterOpVALMEVIO.CreateProject
                 }
                 CompoundStructure cs = newWallType.GetCompoundStructure();
                 // Layers are scaled in proportion, so the total matches the source thickness.
-                double totalWidth = cs.GetWidth();
-                for (int nIndex = 0; nIndex < cs.LayerCount; nIndex++)
-                {
-                    cs.SetLayerWidth(nIndex, cs.GetLayerWidth(nIndex) * Utility.mmToFeet(wallTypeAndThickness.Value) / totalWidth);
-                }
+                Utility.ScaleLayerWidths(cs, Utility.mmToFeet(wallTypeAndThickness.Value));
                 newWallType.SetCompoundStructure(cs);
                 dictWallType.Add(wallTypeAndThickness.Key, newWallType.Id);
             }
