@@ -42,15 +42,12 @@ namespace InterOpVALMEVIOHelper
             {
                 pipe.Connect();
                 StreamWriter sw = new StreamWriter(pipe);
-                // NamedPipeServer.Read joins the lines with Environment.NewLine and cuts six characters
-                // before "<END>": the end of the last line and blank lines make up those six.
-                sw.Write(sResult);
-                for (int i = 0; i < 6 / Environment.NewLine.Length; i++)
-                    sw.Write(Environment.NewLine);
-                sw.Write("<END>" + Environment.NewLine);
+                // NamedPipeServer.Read stops at "<END>" after a blank line and drops the two line
+                // breaks before it.
+                sw.Write(sResult + Environment.NewLine + Environment.NewLine + "<END>" + Environment.NewLine);
                 sw.Flush();
                 // Only Windows shares named semaphores between processes: there the add-in releases it
-                // once it has read the pipe. Under Mono the add-in's read ends when the pipe closes.
+                // once it has read the pipe.
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                     new Semaphore(0, 1, "InterOpVALMEVIOReadCompletion").WaitOne();
             }

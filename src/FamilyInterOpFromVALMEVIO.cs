@@ -195,9 +195,9 @@ namespace InterOpVALMEVIO
             Process proc = Process.Start(startInfo);
 
             NamedPipeServer server = new NamedPipeServer("InterOpVALMEVIOPipe");
-            // Blocks until the helper sends its result. If the helper crashes before writing, this
-            // never returns.
-            string ret = server.Read();
+            // Blocks until the helper sends its result, or gives an empty string when the helper
+            // exits without connecting.
+            string ret = server.Read(proc);
             // The semaphore is released only after a successful read, because the helper waits on
             // it.
             semaphoreObj.Release();

@@ -245,8 +245,9 @@ namespace InterOpVALMEVIO
 
             //读数据
             NamedPipeServer ps = new NamedPipeServer("InterOpVALMEVIOPipe");
-            // The pipe read blocks until the helper process has written its XML.
-            string xmlContent = ps.Read();
+            // The pipe read blocks until the helper process has written its XML, or has exited
+            // without connecting.
+            string xmlContent = ps.Read(process);
             semaphore.Release();
           
             // The command waits for the helper to exit, so a helper that hangs also stalls Revit.

@@ -1,6 +1,7 @@
 using System;  
 using System.IO.Pipes;  
 using System.IO; 
+using System.Diagnostics;
 
 namespace InterOpVALMEVIO
 {
@@ -13,7 +14,10 @@ namespace InterOpVALMEVIO
             m_sPipName = pipName;
         }
 
-        public string Read()
+        /// <summary>
+        /// Stops waiting for a connection once the helper process has exited without connecting.
+        /// </summary>
+        public string Read(Process helper = null)
         {
             string fmlbody = string.Empty;
             NamedPipeServerStream pipeRead = null;
@@ -25,7 +29,13 @@ namespace InterOpVALMEVIO
 
                 // Wait for connection to the pipe
                 //等待客户端用NamePipeClientStream进行连接
-                pipeRead.WaitForConnection();
+                IAsyncResult connecting = pipeRead.BeginWaitForConnection(null, null);
+                while (!connecting.AsyncWaitHandle.WaitOne(1000))
+                {
+                    if (null != helper && helper.HasExited && !connecting.AsyncWaitHandle.WaitOne(1000))
+                        return fmlbody;
+                }
+                pipeRead.EndWaitForConnection(connecting);
 
                 using (StreamReader sr = new StreamReader(pipeRead))
                 {
@@ -33,8 +43,9 @@ namespace InterOpVALMEVIO
                     //在服务端，用StreamReader.ReadLine读取管道里的信息
 
                     System.Text.StringBuilder stb = new System.Text.StringBuilder();
-                    // Blank lines are kept as line breaks, so a body can only end in "\r\n\r\n" if
-                    // the sender put blank lines right before "<END>".
+                    // Blank lines are kept as line breaks (Environment.NewLine, "\r\n" on Windows), so
+                    // a body can only end in two of them if the sender put a blank line right before
+                    // "<END>".
                     while (pipeRead.CanRead && (strTmpLine = sr.ReadLine()) != null)
                     {
                         // An "<END>" marker ends reading only when the text so far ends in a blank
@@ -42,7 +53,7 @@ namespace InterOpVALMEVIO
                         if (strTmpLine == "<END>")
                         {
                             fmlbody = stb.ToString();
-                            if (fmlbody.EndsWith("\r\n\r\n"))
+                            if (fmlbody.EndsWith(Environment.NewLine + Environment.NewLine))
                             {
                                 break;
                             }
@@ -55,10 +66,10 @@ namespace InterOpVALMEVIO
                                 stb.AppendLine(strTmpLine);
                         }
                     }
-                    // Drops six characters, three CRLF pairs, from the end; for example
-                    // "abc\r\n\r\n\r\n" gives "abc". A shorter body makes Substring throw, which
-                    // the catch logs, and an empty string is returned.
-                    fmlbody = fmlbody.Substring(0, fmlbody.Length - ("\r\n\r\n\r\n").Length);
+                    // Drops the two line breaks checked above, those of the last line and of the blank
+                    // line; for example "abc\r\n\r\n" gives "abc". A shorter body makes Substring
+                    // throw, which the catch logs, and an empty string is returned.
+                    fmlbody = fmlbody.Substring(0, fmlbody.Length - (Environment.NewLine + Environment.NewLine).Length);
                 }
             }
             catch (System.Exception ex)

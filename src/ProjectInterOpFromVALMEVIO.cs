@@ -351,8 +351,9 @@ namespace InterOpVALMEVIO
             try
             {
                 NamedPipeServer server = new NamedPipeServer("InterOpVALMEVIOPipe");
-                // Blocks until the helper writes the result to the named pipe.
-                ret = server.Read();
+                // Blocks until the helper writes the result to the named pipe, or exits without
+                // connecting.
+                ret = server.Read(proc);
                 semaphoreObj.Release();
                 // Waits with no timeout, so a helper that never exits blocks Revit here.
                 proc.WaitForExit();

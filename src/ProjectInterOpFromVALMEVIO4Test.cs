@@ -213,7 +213,7 @@ namespace InterOpVALMEVIO
             var process = System.Diagnostics.Process.Start(startInfo);
 
             NamedPipeServer namedPipeServer = new NamedPipeServer("InterOpVALMEVIOPipe");
-            String sConvertXmlAllInOne = namedPipeServer.Read();
+            String sConvertXmlAllInOne = namedPipeServer.Read(process);
 
             sem.Release();
             // Waits for the helper to exit, so a helper that never ends hangs the command.

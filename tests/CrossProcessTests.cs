@@ -57,5 +57,14 @@ namespace InterOpVALMEVIO.Tests
             helper.WaitForExit();
             File.Delete(file);
         }
+
+        [Fact]
+        public void ReadEndsWhenTheHelperExitsWithoutWriting()
+        {
+            Process helper = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
+            var read = System.Threading.Tasks.Task.Run(() => new NamedPipeServer("InterOpVALMEVIOPipe").Read(helper));
+            Assert.True(read.Wait(30000));
+            Assert.Equal("", read.Result);
+        }
     }
 }

@@ -163,9 +163,9 @@ namespace InterOpVALMEVIO.CreateProject
                 System.Diagnostics.Process pro = System.Diagnostics.Process.Start(info);
 
                 NamedPipeServer ss = new NamedPipeServer("InterOpVALMEVIOPipe");
-                // Blocks until the helper writes to the pipe; if the helper exits without writing,
-                // this waits indefinitely.
-                sRes = ss.Read();
+                // Blocks until the helper writes to the pipe; if the helper exits without
+                // connecting, this gives an empty string.
+                sRes = ss.Read(pro);
 
                 sem.Release();
 
