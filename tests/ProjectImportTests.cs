@@ -96,6 +96,20 @@ namespace InterOpVALMEVIO.Tests
         }
 
         [Fact]
+        public void FamiliesThatFailLeaveNoFamilyDocumentOpenAndAFamilyWithoutStructuralMaterialComesIn()
+        {
+            // The door's formula uses the wall thickness, so its family fails in both passes; "Wall" is
+            // a generic model in a concrete category.
+            string file = FileWithDoorWithoutHost(), message, families = Path.Combine(Path.GetDirectoryName(file), "families");
+            File.WriteAllText(Path.Combine(families, "Door.xml"), File.ReadAllText(Path.Combine(families, "Door.xml")).Replace("value=\"900\"", "value=\"900\" rformula=\"墙厚度 * 2\""));
+            File.WriteAllText(Path.Combine(families, "Wall.xml"), File.ReadAllText(Path.Combine(families, "Column.xml")).Replace("BIC_COLUMN", "BIC_POINT_FAMILY").Replace("\"Column\"", "\"Wall\""));
+            Document doc = app.NewProjectDocument("");
+            Assert.Equal(Result.Succeeded, Run(doc, file, Path.GetTempPath(), out message));
+            Assert.Equal(new[] { "Column", "Wall" }, All<Family>(doc).Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(new[] { doc }, (List<Document>)typeof(Application).GetField("Documents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app));
+        }
+
+        [Fact]
         public void GeometryOnlyImportsBodiesAsImportInstancesAndPointFamiliesAsDirectShapes()
         {
             // The converter stand-in exports the bodies of the given ids as <id>.dwg into the folder.

@@ -150,6 +150,7 @@ namespace InterOpVALMEVIO.CreateProject
             string sXmlPath = System.IO.Path.Combine(sSharedPath, sBmkFamilyName + ".xml");
             string sDwgPath = System.IO.Path.Combine(sSharedPath, sDwgId + ".dwg");
 
+            Document famDoc = null;
             try
             {
                 Utility.IncreaseIndent();
@@ -196,7 +197,7 @@ namespace InterOpVALMEVIO.CreateProject
                     checkForm.ShowDialog();
                     return null;
                 }
-                Document famDoc = m_rvtApp.NewFamilyDocument(sTemplateFileName);
+                famDoc = m_rvtApp.NewFamilyDocument(sTemplateFileName);
 
                 //当转换族实例dwg形体确认保持尺寸信息不变的情况下是否要设置模型类别
                 if (false == ConvertConfig.GetInstance().FromVALMEVIO.HoldDimension)//不保持尺寸信息不变
@@ -253,6 +254,9 @@ namespace InterOpVALMEVIO.CreateProject
             }
             finally
             {
+                // A family document that was not loaded is closed here; a loaded one is closed above.
+                if (null != famDoc)
+                    famDoc.Close(false);
                 Utility.DecreaseIndent();
             }
 
@@ -344,6 +348,7 @@ namespace InterOpVALMEVIO.CreateProject
                     InterOpFromVALMEVIOFamily InterOpRevit = new InterOpFromVALMEVIOFamily();
                     if (false == InterOpRevit.ConvertFromVALMEVIO(m_rvtApp, famDoc, xmlDoc))//将GBMP文件的几何数据转换为Revit族的几何信息,同时根据InterOpFromVALMEVIO.ini里的数据配置适当的参数.  
                     {
+                        famDoc.Close(false);
                         continue;
                     }
 
@@ -354,8 +359,6 @@ namespace InterOpVALMEVIO.CreateProject
                     // ConvertFromVALMEVIO skips the file without logging it.
                     LogHelper.AddFamilyNameRecord(sFileName);//记录族名称对应的族文件路径
                     Autodesk.Revit.DB.Family revitFamily = famDoc.LoadFamily(m_rvtDoc, UIDocument.GetRevitUIFamilyLoadOptions());
-                    // famDoc is closed on the success path only; the earlier continue leaves the
-                    // unconverted family document open.
                     famDoc.Close(false);
 
                     using (trans = new Transaction(m_rvtDoc, "Modify Family Name"))
@@ -389,9 +392,8 @@ namespace InterOpVALMEVIO.CreateProject
             {
                 Autodesk.Revit.DB.Parameter para
                   = family.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_MATERIAL_TYPE);
-                // Assumes the family exposes STRUCTURAL_MATERIAL_TYPE; if get_Parameter returns
-                // null, this throws.
-                if (para.HasValue)
+                // A family without STRUCTURAL_MATERIAL_TYPE, such as a generic model, is left as it is.
+                if (null != para && para.HasValue)
                 {
                     if (Autodesk.Revit.DB.StructuralMaterialType.Concrete != (Autodesk.Revit.DB.StructuralMaterialType)para.AsInteger())
                     {

@@ -142,6 +142,9 @@ namespace Autodesk.Revit.DB
             else f = target.Add(new Family { Name = name });
             f.FamilyDocument = this;
             f.FamilyCategory = OwnerFamily.FamilyCategory;
+            // As in Revit, only structural families have a structural material.
+            if (new[] { BuiltInCategory.OST_StructuralColumns, BuiltInCategory.OST_StructuralFoundation, BuiltInCategory.OST_StructuralFraming }.Any(c => (int)c == f.FamilyCategory?.Id.IntegerValue))
+                f.AddParam(BuiltInParameter.STRUCTURAL_MATERIAL_TYPE, StorageType.Integer, 0);
             foreach (var t in FamilyManager.TypeList)
             {
                 var s = target.Add(new FamilySymbol { Family = f, Name = t.Name.Trim().Length == 0 ? name : t.Name });

@@ -13,7 +13,7 @@ namespace Autodesk.Revit.DB
         internal Document FamilyDocument;
         internal Family()
         {
-            foreach (var b in new[] { BuiltInParameter.FAMILY_ALLOW_CUT_WITH_VOIDS, BuiltInParameter.FAMILY_CONSTRUCTION_TYPE, BuiltInParameter.STRUCTURAL_MATERIAL_TYPE })
+            foreach (var b in new[] { BuiltInParameter.FAMILY_ALLOW_CUT_WITH_VOIDS, BuiltInParameter.FAMILY_CONSTRUCTION_TYPE })
                 AddParam(b, StorageType.Integer, 0);
         }
         public Category FamilyCategory { get { return Category; } set { Category = value; } }
