@@ -19,6 +19,8 @@ namespace InterOpVALMEVIO.Tests
             Assert.True(parser.GetIsValid());
             Assert.False(parser.ExistNestIf());
             Assert.Equal("if(Length >= 1000, (Length - 100) * 2, Length / 2)", new ExprUnparser(parser.GetRootNode()).Unparser());
+            // Unit marks go only after numbers.
+            Assert.Equal("Hammer Width * 2 + 500", new ExprUnparser(Parse("Hammer Width * 2 + 500mm").GetRootNode()).Unparser());
         }
 
         [Fact]

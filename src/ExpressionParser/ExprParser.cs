@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace InterOpVALMEVIO.ExpressionParser
 {
@@ -381,8 +382,8 @@ namespace InterOpVALMEVIO.ExpressionParser
         {
             string returnStr = sExpr;
             returnStr = returnStr.Replace("°", "");
-            returnStr = returnStr.Replace("mm", "");
-            returnStr = returnStr.Replace("'", "");
+            // "mm" and "'" are unit marks only right after a number; in names and strings they stay.
+            returnStr = Regex.Replace(returnStr, @"(?<=\b[0-9.]+)\s*(mm|')", "");
             return returnStr;
         }
 
