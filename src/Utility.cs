@@ -1783,13 +1783,19 @@ namespace InterOpVALMEVIO
                 case ARDB.StorageType.Double:
                     {
                         double dValue = para.AsDouble();
-                        // Length, area and volume values are multiplied by 304.8 before being
-                        // written. Example: 10 gives 3048.
-                        if((ARDB.ParameterType.Length == familyParameter.Definition.ParameterType)
-                           || (ARDB.ParameterType.Area == familyParameter.Definition.ParameterType)
-                           || (ARDB.ParameterType.Volume == familyParameter.Definition.ParameterType))
+                        // Lengths are written in mm, areas in mm² and volumes in mm³. Example: a
+                        // length of 10 gives 3048.
+                        if(ARDB.ParameterType.Length == familyParameter.Definition.ParameterType)
                         {
                             dValue = Utility.FeetTomm(dValue);
+                        }
+                        else if(ARDB.ParameterType.Area == familyParameter.Definition.ParameterType)
+                        {
+                            dValue = Utility.FeetTomm(Utility.FeetTomm(dValue));
+                        }
+                        else if(ARDB.ParameterType.Volume == familyParameter.Definition.ParameterType)
+                        {
+                            dValue = Utility.FeetTomm(Utility.FeetTomm(Utility.FeetTomm(dValue)));
                         }
                         sValue = dValue.ToString();
                     }
@@ -1843,9 +1849,12 @@ namespace InterOpVALMEVIO
                 case ARDB.StorageType.Double:
                     {
                         double dValue = parameter.AsDouble();
-                        if(ARDB.ParameterType.Length == intDefn.ParameterType || ARDB.ParameterType.Area == intDefn.ParameterType
-                            || ARDB.ParameterType.Volume == intDefn.ParameterType)
+                        if(ARDB.ParameterType.Length == intDefn.ParameterType)
                             dValue = Utility.FeetTomm(dValue);
+                        else if(ARDB.ParameterType.Area == intDefn.ParameterType)
+                            dValue = Utility.FeetTomm(Utility.FeetTomm(dValue));
+                        else if(ARDB.ParameterType.Volume == intDefn.ParameterType)
+                            dValue = Utility.FeetTomm(Utility.FeetTomm(Utility.FeetTomm(dValue)));
                         sValue = dValue.ToString();
                     }
                     break;
@@ -1937,14 +1946,20 @@ namespace InterOpVALMEVIO
                                     switch(instanceParams[sParaName].Item2)
                                     {
                                         case "Double":
-                                            // Length, area and volume values are divided by 304.8
-                                            // before setting, reversing GetParameterValueAsString.
-                                            // Example: "3048" is set as 10.
-                                            if(ARDB.ParameterType.Length == fPara.Definition.ParameterType
-                                            || ARDB.ParameterType.Area == fPara.Definition.ParameterType
-                                            || ARDB.ParameterType.Volume == fPara.Definition.ParameterType)
+                                            // Lengths, areas and volumes are converted back from
+                                            // mm, mm² and mm³, reversing GetParameterValueAsString.
+                                            // Example: a length of "3048" is set as 10.
+                                            if(ARDB.ParameterType.Length == fPara.Definition.ParameterType)
                                             {
                                                 fMag.Set(fPara, Utility.mmToFeet(Convert.ToDouble(instanceParams[sParaName].Item1)));
+                                            }
+                                            else if(ARDB.ParameterType.Area == fPara.Definition.ParameterType)
+                                            {
+                                                fMag.Set(fPara, Utility.mmToFeet(Utility.mmToFeet(Convert.ToDouble(instanceParams[sParaName].Item1))));
+                                            }
+                                            else if(ARDB.ParameterType.Volume == fPara.Definition.ParameterType)
+                                            {
+                                                fMag.Set(fPara, Utility.mmToFeet(Utility.mmToFeet(Utility.mmToFeet(Convert.ToDouble(instanceParams[sParaName].Item1)))));
                                             }
                                             else
                                             {

@@ -90,6 +90,22 @@ namespace InterOpVALMEVIO.Tests
         }
 
         [Fact]
+        public void NestedInstanceAreaIsWrittenInSquareMillimetres()
+        {
+            Document nested = NewFamilyDocument();
+            nested.FamilyManager.Set(nested.FamilyManager.AddParameter("Section", BuiltInParameterGroup.PG_DATA, ParameterType.Area, true), 1.0);
+            Document doc = NewFamilyDocument();
+            FamilySymbol symbol = (FamilySymbol)doc.GetElement(nested.LoadFamily(doc, Autodesk.Revit.UI.UIDocument.GetRevitUIFamilyLoadOptions()).GetFamilySymbolIds().First());
+            using (var t = new Transaction(doc, "Place"))
+            {
+                t.Start();
+                doc.FamilyCreate.NewFamilyInstance(XYZ.Zero, symbol, new FilteredElementCollector(doc).OfClass(typeof(Level)).First(), Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+            Assert.Equal(304.8 * 304.8, double.Parse(Values(Export(doc, false), "//Param[@name='Section']/@value").Single()), 6);
+        }
+
+        [Fact]
         public void HoldDimensionOffLeavesDimensionsOut()
         {
             XmlElement root = Export(ImportedFamily(), false);
