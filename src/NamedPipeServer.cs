@@ -25,10 +25,11 @@ namespace InterOpVALMEVIO
             {
                 // Create the named pipe
                 //在服务端，用NamedPipeServerStream声明一个管道
-                pipeRead = new NamedPipeServerStream(m_sPipName, PipeDirection.InOut, 10);
+                pipeRead = new NamedPipeServerStream(m_sPipName, PipeDirection.InOut, 10, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 // Wait for connection to the pipe
                 //等待客户端用NamePipeClientStream进行连接
+                // The pipe is asynchronous so that closing it ends a wait that is given up here.
                 IAsyncResult connecting = pipeRead.BeginWaitForConnection(null, null);
                 while (!connecting.AsyncWaitHandle.WaitOne(1000))
                 {
